@@ -1016,7 +1016,7 @@ namespace Welririx.CDR.TradeLicense {
 									
 			string[] statusHideWaiveReq = { "CDR", "Trade License", "Status Codes", "License", "View License", "View Fees", "Waive Fee", "Status", aTradeLicense.TradeStatus.Code };
 									
-			hasWaivePrivilege = theFee.IsWaivable && this.CurrentUser.HasAccess(feeLevelHideWaiveReq) && this.CurrentUser.HasAccess(statusHideWaiveReq) && (theFee.FeeStatus == FeeStatus.UnPaid || FeeStatus.Waived == theFee.FeeStatus || theFee.IsWaived);
+			hasWaivePrivilege = theFee.IsWaivable && this.CurrentUser.HasAccess(feeLevelHideWaiveReq) && this.CurrentUser.HasAccess(statusHideWaiveReq) && (theFee.FeeStatus == FeeStatus.Unpaid || FeeStatus.Waived == theFee.FeeStatus || theFee.IsWaived);
 
 			string[] feeLevelReqHide = { "CDR", "Trade License", "License Types", aTradeLicense.LicenseType.LicenseType, "License", "View License", "View Fees", "Hide Fees" };
 									
@@ -1026,7 +1026,7 @@ namespace Welririx.CDR.TradeLicense {
 
 			if(hasAdjustFeePrivilege)
 			{			
-				if(theFee.FeeStatus == FeeStatus.UnPaid || FeeStatus.Waived == theFee.FeeStatus || theFee.IsWaived)
+				if(theFee.FeeStatus == FeeStatus.Unpaid || FeeStatus.Waived == theFee.FeeStatus || theFee.IsWaived)
 				{
 					hasSavePrivilege = true;
 				}

@@ -11,7 +11,7 @@ using Welririx.CDR;
 using Welririx.Core.Server.Exceptions;
 using Welririx.Core.Server.Locking;
 using Welririx.Core.SearchFramework;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 namespace Welririx.CDR.TradeLicense
 {
 	public class TradeAdjustFeeDetail : Welririx.UI.Web.Controls.Page

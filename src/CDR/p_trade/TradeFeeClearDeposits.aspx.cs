@@ -8,7 +8,7 @@ using Welririx.Core.Server;
 using Welririx.Core;
 using Welririx.UI.Web.Controls;
 using Welririx.CDR;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.CDR.TradeLicense;
 
 namespace Welririx.CDR.TradeLicense

@@ -3,7 +3,7 @@ using System.Collections;
 using Welririx.Core.Security;
 using Welririx.Core.Server;
 using Welririx.Core;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.UI.Web.Controls;
 using Welririx.CDR;
 using Welririx.Core.Util;

@@ -554,7 +554,7 @@ namespace Welririx.CDR.TradeLicense
 
 				result = fee.Application.GetAllBalances(dmBalanceAccounts,
 					APFeeBalanceFlags.APFeesOnly | APFeeBalanceFlags.DepositFeesOnly | APFeeBalanceFlags.BalanceFees,
-					aiFees, CDRProductFamily.Licenses);
+					aiFees, CDRProductFamily.TradeLicense);
 				if (result.IsSuccess)
 				{
 					if (dmBalanceAccounts != null)
@@ -683,7 +683,7 @@ namespace Welririx.CDR.TradeLicense
 			{
 				if (trade.Application.ApplicationKey > 1)
 				{
-					result = trade.Application.GetPaidFees(out dsFeeData, CDRProductFamily.Licenses);
+					result = trade.Application.GetPaidFees(out dsFeeData, CDRProductFamily.TradeLicense);
 					if (result.IsSuccess)
 					{
 						result = LoadFeeData(dsFeeData);

@@ -9,6 +9,7 @@ using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
+using Label = Welririx.UI.Web.Controls.Label;
 using Welririx.Web.StateSettings;
 using Welririx.Search.WebUI;
 using Welririx.CDR;

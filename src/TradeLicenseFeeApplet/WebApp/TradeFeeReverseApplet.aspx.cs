@@ -361,7 +361,7 @@ namespace Welririx.CDR.TradeLicense
 			{												
 				DataSetPager dsFeePayment;
 
-				result = trade.Application.GetPaidFeePayments (out dsFeePayment, CDRProductFamily.Trade);				
+				result = trade.Application.GetPaidFeePayments (out dsFeePayment, CDRProductFamily.TradeLicense);				
 
 				if (result.IsSuccess)
 				{

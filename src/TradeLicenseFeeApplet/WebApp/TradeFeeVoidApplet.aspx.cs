@@ -218,7 +218,7 @@ namespace Welririx.CDR.TradeLicense
 			{												
 				DataSetPager dsFeePayment;
 
-				result = trade.Application.GetAwaitingFeePayments (out dsFeePayment, CDRProductFamily.Trade);				
+				result = trade.Application.GetAwaitingFeePayments (out dsFeePayment, CDRProductFamily.TradeLicense);				
  
 				if (result.IsSuccess)
 				{

@@ -198,7 +198,7 @@ namespace Welririx.CDR.TradeLicense
 
             if (tradeLicense != null && tradeLicense.Application.ApplicationKey > 1)
             {
-                res = tradeLicense.Application.GetUnpaidFees(out dsUnpaidFees, CDRProductFamily.Trade, false, false);
+                res = tradeLicense.Application.GetUnpaidFees(out dsUnpaidFees, CDRProductFamily.TradeLicense, false, false);
 
                 if (res.IsSuccess)
                     res = LoadFeeData(dsUnpaidFees);

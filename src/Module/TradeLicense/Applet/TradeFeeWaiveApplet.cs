@@ -406,7 +406,7 @@ namespace Welririx.CDR.TradeLicense
             ITradeLicense l_oTradeLicense = (ITradeLicense)CompList.GetByID(m_Trade);
             if (l_oTradeLicense != null && l_oTradeLicense.Application.ApplicationKey > 1)
             {
-                l_oResult = l_oTradeLicense.Application.GetWaivableFees(out l_dsFeeData, CDRProductFamily.Trd);
+                l_oResult = l_oTradeLicense.Application.GetWaivableFees(out l_dsFeeData, CDRProductFamily.TradeLicense);
                 if (l_oResult.IsSuccess)
                 {
                     l_oResult = LoadWaivableFeeData(l_dsFeeData);

@@ -18,7 +18,7 @@ namespace Welririx.CDR.TradeLicense
 	/// <summary>
 	/// This applet is to refund an overpayment
 	/// </summary>
-    public class TradeFeeRefundOverpaymentApplet : Welririx.CDRCommonApplet.CDRFeePayAppletBase
+    public class TradeFeeRefundOverpaymentApplet : Welririx.CDR.CDRCommonApplet.CDRFeePayAppletBase
 
 	{
         #region Private variables

@@ -7,6 +7,7 @@ using System.Web.UI;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Web.Controls;
+using CheckBox = Welririx.UI.Web.Controls.CheckBox;
 
 using Welririx.Core;
 using Welririx.Core.Data;

@@ -479,23 +479,23 @@ namespace Welririx.CDR.TradeLicense
 				{
 					if (sCurPage.CompareTo("TradeFeeConfirmDetail.aspx") == 0)
 					{
-						if (feePayment.PaymentMethod == ApplicationPaymentMethod.CASH)
+						if (feePayment.PaymentMethod == ApplicationPaymentMethod.Cash)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmDetailCash.ascx");
 							PerformToWindow = true;
 						}
-						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.CHECK)
+						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.Check)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmDetailCheck.ascx");
 							PerformToWindow = true;
 						}
-						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.CREDIT ||
-							feePayment.PaymentMethod == ApplicationPaymentMethod.DEBIT)
+						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.CreditCard ||
+							feePayment.PaymentMethod == ApplicationPaymentMethod.DebitCard)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmDetailCreditDebit.ascx");
 							PerformToWindow = true;
 						}
-						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.MISCELLANEOUS)
+						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.Miscellaneous)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmDetailMisc.ascx");
 							PerformToWindow = true;
@@ -518,23 +518,23 @@ namespace Welririx.CDR.TradeLicense
 						string sCustomer = "";
 						string sAddr = "";
 
-						if (feePayment.PaymentMethod == ApplicationPaymentMethod.CASH)
+						if (feePayment.PaymentMethod == ApplicationPaymentMethod.Cash)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmReceiptCash.ascx");
 							PerformToWindow = true;
 						}
-						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.CHECK)
+						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.Check)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmReceiptCheck.ascx");
 							PerformToWindow = true;
 						}
-						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.CREDIT ||
-							feePayment.PaymentMethod == ApplicationPaymentMethod.DEBIT)
+						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.CreditCard ||
+							feePayment.PaymentMethod == ApplicationPaymentMethod.DebitCard)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmReceiptCreditDebit.ascx");
 							PerformToWindow = true;
 						}
-						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.MISCELLANEOUS)
+						else if (feePayment.PaymentMethod == ApplicationPaymentMethod.Miscellaneous)
 						{
 							SwapView("uccFeePaymentSwap", PagePath + "/TradeFeeConfirmReceiptMisc.ascx");
 							PerformToWindow = true;
