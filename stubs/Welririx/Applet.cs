@@ -33,7 +33,7 @@ namespace Welririx.UI.Web
   {
     public Hashtable Session { get; set; } = new Hashtable();
     public string SourceID { get; set; }
-    public Hashtable ControlValues { get; } = new Hashtable();
+    public Hashtable ControlValues { get; set; } = new Hashtable();
   }
 
   /// <summary>
@@ -421,11 +421,13 @@ namespace Welririx.UI.Web
     public bool IsClosed { get { return m_Applets.Count == 0; } }
     public object[] LastCloseResult { get; private set; }
 
-    public Result Start(string appletClass, object key)
+    /// <summary>Starts an applet on a key; without a page, the caller gives the control values.</summary>
+    public Result Start(string appletClass, object key, Hashtable controls = null)
     {
       var applet = ServerApplication.CreateInstance(appletClass) as ChildVisualApplet;
       if (applet == null) return Result.Failure("No applet " + appletClass);
       applet.VContext.CurrentUser = User;
+      if (controls != null) applet.VContext.ControlValues = controls;
       return Begin(applet, null, key);
     }
 

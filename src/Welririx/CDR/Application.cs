@@ -1,0 +1,190 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Welririx.Core;
+using Welririx.Core.Data;
+using Welririx.Core.Data.Paging;
+
+namespace Welririx.CDR
+{
+    /// <summary>
+    /// A CDR application: its fees, the payments taken for them, and its deposit and overpayment balances.
+    /// </summary>
+    [Serializable]
+    public class Application : IApplication
+    {
+        public object PrimaryKey { get { return ApplicationKey; } set { ApplicationKey = Convert.ToInt32(value); } }
+        public int ApplicationKey { get; set; } = 1;
+        public int Account { get; set; } = 1;
+        public int BillTypeKey { get { return 1; } }
+        public CDRProductFamily CDRProductFamily { get; private set; }
+        public string RefundKeysBilling { get { return ""; } }
+
+        public decimal TotalDeposits
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public decimal TotalOverpayments
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public Result LoadByKey()
+        {
+            DataRow row = DataStore.Find("Application", ApplicationKey);
+            if (row == null)
+            {
+                return Result.NoDataFound;
+            }
+            CDRProductFamily = (CDRProductFamily)Enum.Parse(typeof(CDRProductFamily), (string)row["CDRProductFamily"]);
+            return Result.Success;
+        }
+
+        #region Rows
+        /// <summary>
+        /// The application's fees
+        /// </summary>
+        public IEnumerable<DataRow> FeeRows()
+        {
+            return DataStore.Table("ApplicationFee").Rows.Cast<DataRow>().Where(r => (int)r["ApplicationKey"] == ApplicationKey);
+        }
+
+        /// <summary>
+        /// The application's payments whose status is one of those given
+        /// </summary>
+        public IEnumerable<DataRow> PaymentRows(params string[] statuses)
+        {
+            return DataStore.Table("FeePayment").Rows.Cast<DataRow>()
+                .Where(r => (int)r["ApplicationKey"] == ApplicationKey && statuses.Contains((string)r["Status"]));
+        }
+
+        private static string FeeClassOf(DataRow fee)
+        {
+            DataRow type = DataStore.Find("FeeType", (int)fee["FeeTypeKey"]);
+            return type == null ? "" : (string)type["FeeClass"];
+        }
+
+        /// <summary>
+        /// A table of fees, the columns named by the Bind of the grids
+        /// </summary>
+        private static DataTable FeeTable(IEnumerable<DataRow> fees)
+        {
+            DataTable table = new DataTable("Fee");
+            table.Columns.Add("Fee.ApplicationFeeKey", typeof(int));
+            table.Columns.Add("Fee.FeeCode", typeof(string));
+            table.Columns.Add("Fee.FeeDescription", typeof(string));
+            table.Columns.Add("Fee.Quantity", typeof(decimal));
+            table.Columns.Add("Fee.Value", typeof(decimal));
+            table.Columns.Add("Fee.TotalAmount", typeof(decimal));
+            table.Columns.Add("Fee.AmountPaid", typeof(decimal));
+            table.Columns.Add("Fee.UnpaidAmount", typeof(decimal));
+            table.Columns.Add("Fee.FeeStatus", typeof(string));
+            table.Columns.Add("Fee.BudgetNumber", typeof(string));
+            table.Columns.Add("Fee.FeeType", typeof(int));
+            foreach (DataRow fee in fees)
+            {
+                DataRow type = DataStore.Find("FeeType", (int)fee["FeeTypeKey"]);
+                int key = (int)fee["ApplicationFeeKey"];
+                table.Rows.Add(key, type["FeeCode"], type["FeeDescription"], fee["Quantity"], fee["Value"], fee["TotalAmount"],
+                    Fee.AmountPaid(key), Fee.Balance(fee), fee["FeeStatus"], fee["BudgetNumber"], fee["FeeTypeKey"]);
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// A table of payments, the columns named by the Bind of the grids
+        /// </summary>
+        private static DataTable PaymentTable(IEnumerable<DataRow> payments)
+        {
+            DataTable table = new DataTable("FeePayment");
+            table.Columns.Add("FeePayment.PaymentKey", typeof(int));
+            table.Columns.Add("FeePayment.PaymentMethod", typeof(string));
+            table.Columns.Add("FeePayment.PaymentDateTime", typeof(DateTime));
+            table.Columns.Add("FeePayment.PaymentAmount", typeof(decimal));
+            table.Columns.Add("FeePayment.AmountConfirmed", typeof(decimal));
+            foreach (DataRow payment in payments)
+            {
+                table.Rows.Add(payment["PaymentKey"], payment["PaymentMethod"], payment["PaymentDateTime"], payment["PaymentAmount"], payment["AmountConfirmed"]);
+            }
+            return table;
+        }
+
+        private static DataSet DataSetOf(DataTable table)
+        {
+            DataSet data = new DataSet();
+            data.Tables.Add(table);
+            return data;
+        }
+        #endregion
+
+        #region Queries
+        public Result GetOverpaymentBalance(ref decimal balance, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetAllBalances(decimal[] balances, APFeeBalanceFlags flags, int[] feeKeys, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetUnpaidFees(out DataSet fees, CDRProductFamily family)
+        {
+            return GetUnpaidFees(out fees, family, true, false);
+        }
+
+        /// <summary>
+        /// The fees that still owe something; hidden and at-cost fees only when asked for
+        /// </summary>
+        public Result GetUnpaidFees(out DataSet fees, CDRProductFamily family, bool includeHidden, bool includeAtCost)
+        {
+            fees = DataSetOf(FeeTable(FeeRows().Where(f => Fee.Balance(f) > 0m
+                && (includeHidden || !(bool)f["IsHidden"])
+                && (includeAtCost || FeeClassOf(f) != "AtCost"))));
+            return Result.Success;
+        }
+
+        public Result GetUnpaidFees(out IFeeCollection fees, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetUnpaidAtCostFees(ref DataSet fees, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetPaidFees(out DataSet fees, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetWaivableFees(out DataSetPager fees, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The payments awaiting confirmation
+        /// </summary>
+        public Result GetAwaitingFeePayments(out DataSetPager payments, CDRProductFamily family)
+        {
+            payments = new DataSetPager(DataSetOf(PaymentTable(PaymentRows(FeePayment.Awaiting))));
+            return Result.Success;
+        }
+
+        public Result GetPaidFeePayments(out DataSetPager payments, CDRProductFamily family)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result ClearDeposits(ArrayList feeKeys, IFeeTransaction transaction)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Data;
+using System.Linq;
+using Welririx.Core;
+using Welririx.Core.Data;
+using Welririx.CDR.TradeLicense;
+
+namespace Welririx.CDR
+{
+    /// <summary>
+    /// A fee charged on an application (table ApplicationFee).
+    /// </summary>
+    [Serializable]
+    public class Fee : IFee
+    {
+        #region Balance rule
+        /// <summary>
+        /// What the payments still in force (awaiting confirmation or confirmed) applied to a fee
+        /// </summary>
+        public static decimal AmountPaid(int feeKey)
+        {
+            return DataStore.Table("FeePaid").Rows.Cast<DataRow>()
+                .Where(r => (int)r["ApplicationFeeKey"] == feeKey && FeePayment.IsInForce((int)r["PaymentKey"]))
+                .Sum(r => (decimal)r["AmountApplied"]);
+        }
+
+        /// <summary>
+        /// What a fee owes: its total less what payments still in force applied to it; a waived fee owes nothing
+        /// </summary>
+        public static decimal Balance(DataRow fee)
+        {
+            if ((bool)fee["IsWaived"])
+            {
+                return 0m;
+            }
+            return (decimal)fee["TotalAmount"] - AmountPaid((int)fee["ApplicationFeeKey"]);
+        }
+        #endregion
+
+        private TradeLicense.FeeType m_FeeType;
+
+        public object PrimaryKey { get { return ApplicationFeeKey; } set { ApplicationFeeKey = Convert.ToInt32(value); } }
+        public int ApplicationFeeKey { get; set; } = 1;
+        public IApplication Application { get; private set; } = new Application();
+        public CDRProductFamily CDRProductFamily { get; set; }
+        public int FeeType { get; set; } = 1;
+        public FeeTypeVersion FeeTypeVersion { get; private set; } = new FeeTypeVersion();
+        public string FeeCode { get { return m_FeeType == null ? "" : m_FeeType.FeeCode; } }
+        public string FeeDescription { get { return m_FeeType == null ? "" : m_FeeType.FeeDescription; } }
+        public FeeStatus FeeStatus { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal Value { get; set; }
+        public decimal TotalAmount { get; set; }
+        public decimal TotalCharged { get; private set; }
+        public decimal TotalPaidAmount { get; private set; }
+        public decimal TotalPaidAtCost { get; private set; }
+        public decimal TotalDepositAmount { get; set; }
+        public decimal RefundDepositAmount { get; set; }
+        public decimal TotalUnpaidPenaltyAmount { get { return 0m; } }
+        public bool IsWaived { get; set; }
+        public bool IsWaivable { get { return m_FeeType != null && m_FeeType.IsWaivable; } }
+        public bool IsRefundable { get { return m_FeeType != null && m_FeeType.IsRefundable; } }
+        public bool IsHiddenInApplication { get; set; }
+        public bool IsBillLiened { get; set; }
+        public string Comments { get; set; } = "";
+        public BudgetNumber BudgetNumber { get; private set; } = new BudgetNumber();
+        public BudgetNumber SourceBudgetNumber { get; private set; } = new BudgetNumber();
+        public BillingBill BillingBill { get; private set; } = new BillingBill();
+        public int AccountKey { get { return 1; } }
+        public int AdjLineItemSetupKey { get; set; } = 1;
+        public int LineItemKey { get { return 1; } }
+
+        public Result LoadByKey()
+        {
+            DataRow row = DataStore.Find("ApplicationFee", ApplicationFeeKey);
+            if (row == null)
+            {
+                return Result.NoDataFound;
+            }
+            Application = new Application { ApplicationKey = (int)row["ApplicationKey"] };
+            Result result = Application.LoadByKey();
+            CDRProductFamily = Application.CDRProductFamily;
+            FeeType = (int)row["FeeTypeKey"];
+            m_FeeType = new TradeLicense.FeeType { FeeTypeKey = FeeType };
+            result += m_FeeType.LoadByKey();
+            FeeTypeVersion = m_FeeType.Version();
+            FeeStatus = StatusOf((string)row["FeeStatus"]);
+            Quantity = (decimal)row["Quantity"];
+            Value = (decimal)row["Value"];
+            TotalAmount = (decimal)row["TotalAmount"];
+            TotalCharged = TotalAmount;
+            TotalPaidAmount = AmountPaid(ApplicationFeeKey);
+            IsWaived = (bool)row["IsWaived"];
+            IsHiddenInApplication = (bool)row["IsHidden"];
+            IsBillLiened = (bool)row["IsLiened"];
+            Comments = (string)row["Comments"];
+            BudgetNumber = new BudgetNumber { Code = (string)row["BudgetNumber"] };
+            SourceBudgetNumber = new BudgetNumber { Code = (string)row["SourceBudgetNumber"] };
+            return result;
+        }
+
+        public static FeeStatus StatusOf(string code)
+        {
+            switch (code)
+            {
+                case "I": return FeeStatus.Invoiced;
+                case "W": return FeeStatus.Waived;
+                case "S": return FeeStatus.IssueWaived;
+                default: return FeeStatus.Unpaid;
+            }
+        }
+
+        public void Clear()
+        {
+            CopyFrom(new Fee(), false);
+        }
+
+        public void CopyFrom(IFee fee)
+        {
+            CopyFrom(fee, false);
+        }
+
+        /// <summary>
+        /// Takes the other fee's values; as a new fee, without its key
+        /// </summary>
+        public void CopyFrom(IFee fee, bool asNew)
+        {
+            Fee other = (Fee)fee;
+            ApplicationFeeKey = asNew ? 1 : other.ApplicationFeeKey;
+            Application = other.Application;
+            CDRProductFamily = other.CDRProductFamily;
+            FeeType = other.FeeType;
+            m_FeeType = other.m_FeeType;
+            FeeTypeVersion = other.FeeTypeVersion;
+            FeeStatus = other.FeeStatus;
+            Quantity = other.Quantity;
+            Value = other.Value;
+            TotalAmount = other.TotalAmount;
+            TotalCharged = other.TotalCharged;
+            TotalPaidAmount = other.TotalPaidAmount;
+            TotalPaidAtCost = other.TotalPaidAtCost;
+            TotalDepositAmount = other.TotalDepositAmount;
+            RefundDepositAmount = other.RefundDepositAmount;
+            IsWaived = other.IsWaived;
+            IsHiddenInApplication = other.IsHiddenInApplication;
+            IsBillLiened = other.IsBillLiened;
+            Comments = other.Comments;
+            BudgetNumber = other.BudgetNumber;
+            SourceBudgetNumber = other.SourceBudgetNumber;
+            AdjLineItemSetupKey = other.AdjLineItemSetupKey;
+        }
+
+        public Result ModifyFee(IFee oldFee, string reason)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

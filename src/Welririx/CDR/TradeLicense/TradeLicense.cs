@@ -1,0 +1,210 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.Linq;
+using Welririx.Core;
+using Welririx.Core.Data;
+using Welririx.Resources;
+
+namespace Welririx.CDR.TradeLicense
+{
+    /// <summary>
+    /// A trade licence (table TradeLicense): its licensee, its application and the fee operations on them.
+    /// </summary>
+    [Serializable]
+    public class TradeLicense : ITradeLicense, ICommonApplication
+    {
+        public object PrimaryKey { get { return TradeLicenseKey; } set { TradeLicenseKey = Convert.ToInt32(value); } }
+        public int TradeLicenseKey { get; set; } = 1;
+        public string LicenseNumber { get; set; } = "";
+        public IApplication Application { get; private set; } = new Application();
+        public IContact Licensee { get; private set; } = new Contact();
+        public TradeLicenseType LicenseType { get; private set; } = new TradeLicenseType();
+        public TradeStatus TradeStatus { get; private set; } = new TradeStatus();
+        public DateTime LastActivityDateTime { get; set; }
+        public CommonApplicationType CommonApplicationType { get { return CommonApplicationType.TradeLicense; } }
+
+        #region Load and save
+        public Result LoadByKey()
+        {
+            return Load(DataStore.Find("TradeLicense", TradeLicenseKey));
+        }
+
+        /// <summary>
+        /// Loads the licence by its number
+        /// </summary>
+        public Result LoadByID()
+        {
+            return Load(DataStore.Table("TradeLicense").Rows.Cast<DataRow>()
+                .FirstOrDefault(r => string.Equals((string)r["LicenseNumber"], LicenseNumber, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        private Result Load(DataRow row)
+        {
+            if (row == null)
+            {
+                return Result.NoDataFound;
+            }
+            TradeLicenseKey = (int)row["TradeLicenseKey"];
+            LicenseNumber = (string)row["LicenseNumber"];
+            LastActivityDateTime = (DateTime)row["LastActivityDateTime"];
+            TradeStatus = new TradeStatus { Code = (string)row["StatusCode"] };
+            DataRow type = DataStore.Find("LicenseType", (int)row["LicenseTypeKey"]);
+            LicenseType = new TradeLicenseType { LicenseTypeKey = (int)row["LicenseTypeKey"], LicenseType = (string)type["LicenseType"] };
+            Licensee = new Contact { ContactKey = (int)row["LicenseeContactKey"] };
+            Result result = Licensee.LoadByKey();
+            Application = new Application { ApplicationKey = (int)row["ApplicationKey"] };
+            result += Application.LoadByKey();
+            return result;
+        }
+
+        public Result Update()
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result BeginTransaction(string name)
+        {
+            return DataStore.BeginTransaction();
+        }
+
+        public Result CommitTransaction(string name)
+        {
+            return DataStore.CommitTransaction();
+        }
+
+        public Result RollBackTransaction(string name)
+        {
+            return DataStore.RollBackTransaction();
+        }
+
+        public Result ProcessNextState()
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region Applicants
+        public Result GetRespAccountHolder(ref ICommonApplicant holder)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetPrimaryApplicant(ref ICommonApplicant applicant)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region Payments
+        public Result ApplyRegularPayments(IContact payee, ILicenseContact applicant, ComponentList payments, ComponentList fees, ISupervisorApproval approval)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result PaySelectedAtCostFees(IContact payee, ILicenseContact applicant, ComponentList fees)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result ConfirmPayment(IFeePayment payment)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The application's payment of this key, in the status given
+        /// </summary>
+        private DataRow PaymentRow(int paymentKey, string status)
+        {
+            DataRow row = DataStore.Find("FeePayment", paymentKey);
+            return row != null && (int)row["ApplicationKey"] == Application.ApplicationKey && (string)row["Status"] == status ? row : null;
+        }
+
+        /// <summary>
+        /// Voids a payment awaiting confirmation: what it applied to fees is taken back
+        /// </summary>
+        public Result VoidPayment(IFeePayment payment)
+        {
+            DataRow row = PaymentRow(payment.PaymentKey, FeePayment.Awaiting);
+            if (row == null)
+            {
+                return new Result(this, 2291001, ResultSeverity.Error, "The payment is not awaiting confirmation.");
+            }
+            row["Status"] = FeePayment.Voided;
+            return Result.Success;
+        }
+
+        public Result ReversePayment(IFeePayment payment, IFeeTransaction transaction)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result ReversePaymentBilling(Welririx.Billing.IPayment payment)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region Fees
+        public Result AddFee(IFee fee, string feeCode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result GetFeeTypeInfo(ref IFee fee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result WaiveFees(ArrayList feeKeys, string comment, bool hide)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Computes each fee again from its fee type's current value and the fee's quantity
+        /// </summary>
+        public Result RecalculateFees(ArrayList feeKeys)
+        {
+            foreach (int feeKey in feeKeys)
+            {
+                DataRow fee = DataStore.Find("ApplicationFee", feeKey);
+                if (fee == null || (int)fee["ApplicationKey"] != Application.ApplicationKey)
+                {
+                    continue;
+                }
+                FeeType type = new FeeType { FeeTypeKey = (int)fee["FeeTypeKey"] };
+                if (type.LoadByKey().IsSuccess)
+                {
+                    fee["Value"] = type.DefaultValue;
+                    fee["TotalAmount"] = type.TotalFor(type.DefaultValue, (decimal)fee["Quantity"]);
+                }
+            }
+            return Result.Success;
+        }
+        #endregion
+
+        #region Overpayments, deposits and refunds
+        public Result TransferOverPayments(ITradeLicense target, IFeeTransaction transaction)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result RefundDeposits(ArrayList fees, ref ArrayList refundTransactions, IContact payee, ILicenseContact applicant, IFeeTransaction transaction, ISupervisorApproval approval)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result RefundOverpayments(ref IRefundTransaction refund, ILicenseContact payee, IFeeTransaction transaction, ISupervisorApproval approval)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Result RefundFee(IFee fee, IFeeTransaction transaction, ISupervisorApproval approval)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+    }
+}
