@@ -202,7 +202,7 @@ namespace Welririx.UI.Web
     {
       SwappedViews[container] = url;
       ContainerChildren.RemoveAll(c => c.Container == container);
-      ViewChanged = true;
+      (ViewControl as IAppletView)?.ShowContainers();
       return Result.Success;
     }
 
@@ -217,14 +217,17 @@ namespace Welririx.UI.Web
       SwappedViews.Remove(container);
       ContainerChildren.RemoveAll(c => c.Container == container);
       ContainerChildren.Add(new VisualDelegate { Bind = bind, Container = container, Applet = child });
-      ViewChanged = true;
       Result res = child.SetDefaultValues();
       res += child.InitView(ResolveBind(bind));
+      (ViewControl as IAppletView)?.ShowContainers();
       return res;
     }
 
     /// <summary>The value bound to a child: a path through this applet's components.</summary>
     public Func<object> BoundValue { get; private set; }
+
+    /// <summary>What a child applet without a view of its own shows in its container.</summary>
+    public virtual string ViewText { get { return null; } }
 
     public object ResolveBind(string bind)
     {
@@ -331,8 +334,6 @@ namespace Welririx.UI.Web
       return id;
     }
 
-    public string GetDecoratedID(string id) { return GetDecoratedName(id); }
-
     public object GetControlValueContaining(string id)
     {
       if (VContext.ControlValues.ContainsKey(id)) return VContext.ControlValues[id];
@@ -417,6 +418,8 @@ namespace Welririx.UI.Web
     public AppletHost(User user) { User = user; }
 
     public User User { get; }
+    /// <summary>With a page, InitialLoad waits until the page shows the view (Show).</summary>
+    public bool DeferInitialLoad { get; set; }
     public ChildVisualApplet Applet { get { return m_Applets.Count == 0 ? null : m_Applets.Peek(); } }
     public bool IsClosed { get { return m_Applets.Count == 0; } }
     public object[] LastCloseResult { get; private set; }
@@ -482,6 +485,7 @@ namespace Welririx.UI.Web
       {
         ChildVisualApplet closed = m_Applets.Pop();
         closed.DoSaveStateSettings(true);
+        m_Closed.AddRange(closed.Messages);
         LastCloseResult = closed.CloseResult;
         if (Applet != null && closed.CloseCallback != null)
         {
@@ -491,7 +495,7 @@ namespace Welririx.UI.Web
       }
       ChildVisualApplet applet = Applet;
       if (applet == null) return res;
-      if (applet.ViewChanged)
+      if (applet.ViewChanged && !DeferInitialLoad)
       {
         applet.ViewChanged = false;
         res += applet.DoInitialLoad();
@@ -499,6 +503,30 @@ namespace Welririx.UI.Web
       applet.DoSaveStateSettings(false);
       return res;
     }
+
+    /// <summary>The page shows the applet's view: InitialLoad runs if the view is new.</summary>
+    public Result Show()
+    {
+      ChildVisualApplet applet = Applet;
+      if (applet == null || !applet.ViewChanged) return Result.Success;
+      applet.ViewChanged = false;
+      Result res = applet.DoRetrieveStateSettings();
+      res += applet.DoInitialLoad();
+      applet.DoSaveStateSettings(false);
+      return res;
+    }
+
+    /// <summary>The messages of the applets run, once.</summary>
+    public List<string> TakeMessages()
+    {
+      var messages = m_Applets.Reverse().SelectMany(a => a.Messages).ToList();
+      foreach (ChildVisualApplet a in m_Applets) a.Messages.Clear();
+      messages.AddRange(m_Closed);
+      m_Closed.Clear();
+      return messages;
+    }
+
+    private readonly List<string> m_Closed = new List<string>();
 
     /// <summary>Calls an applet method by name, with the arguments given.</summary>
     public static Result Invoke(object target, string method, params object[] args)

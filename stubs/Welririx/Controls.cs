@@ -10,42 +10,63 @@ namespace Welririx.UI.Web.Controls
 {
   public enum DataType { Text, Link_JavaScript }
 
-  public class Page : System.Web.UI.Page
+  /// <summary>
+  /// A control whose value the host keeps by its ID, or pushes into the component path of its Bind.
+  /// </summary>
+  public interface IValueControl
   {
-    public string HeaderTitle { get; set; }
+    string ID { get; }
+    string Bind { get; }
+    bool IsReadOnlyValue { get; }
+    object Value { get; set; }
+    /// <summary>Takes the value posted for the control.</summary>
+    void Post(string posted);
   }
 
-  public class EditBox : System.Web.UI.WebControls.TextBox
+  public class EditBox : System.Web.UI.WebControls.TextBox, IValueControl
   {
     public enum TextFormats { Default, Language, Nonlocalized, Currency }
     public string Bind { get; set; }
+    public bool IsReadOnlyValue { get { return ReadOnly; } }
+    public object Value { get { return Text; } set { Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); } }
+    public void Post(string posted) { Text = posted ?? ""; }
   }
 
-  public class Label : System.Web.UI.WebControls.Label
+  public class HTMLComments : EditBox
+  {
+    public HTMLComments() { TextMode = System.Web.UI.WebControls.TextBoxMode.MultiLine; }
+  }
+
+  public class Label : System.Web.UI.WebControls.Label, IValueControl
   {
     public EditBox.TextFormats FormatType { get; set; }
     public short DecimalPlaces { get; set; }
     public bool AllowInternalLineBreak { get; set; }
     public string Bind { get; set; }
+    public bool IsReadOnlyValue { get { return true; } }
+    public object Value { get { return Text; } set { Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); } }
+    public void Post(string posted) { }
   }
 
-  public class HTMLComments : System.Web.UI.WebControls.TextBox
+  public class CheckBox : System.Web.UI.WebControls.CheckBox, IValueControl
   {
     public string Bind { get; set; }
-    public HTMLComments() { TextMode = System.Web.UI.WebControls.TextBoxMode.MultiLine; }
+    public bool IsReadOnlyValue { get { return !Enabled; } }
+    public object Value { get { return Checked; } set { Checked = value is bool ? (bool)value : Convert.ToString(value) == "True"; } }
+    public void Post(string posted) { Checked = posted != null; }
   }
 
-  public class CheckBox : System.Web.UI.WebControls.CheckBox
-  {
-    public string Bind { get; set; }
-  }
-
+  [System.Web.UI.ParseChildren(false)]
   public class GroupBox : System.Web.UI.WebControls.Panel
   {
-    public string Text { get; set; }
+    public string Text { get { return GroupingText; } set { GroupingText = value; } }
   }
 
-  public class UserControlContainer : System.Web.UI.WebControls.PlaceHolder { }
+  public class UserControlContainer : System.Web.UI.WebControls.PlaceHolder
+  {
+    /// <summary>What the container shows: a user control's path or a child applet.</summary>
+    public string Shown { get; set; }
+  }
 
   public class TextButton : System.Web.UI.WebControls.LinkButton
   {
@@ -58,11 +79,40 @@ namespace Welririx.UI.Web.Controls
     public string Text { get; set; }
   }
 
-  public class DropDownBox : System.Web.UI.WebControls.DropDownList
+  /// <summary>
+  /// A drop-down list of its DropDownItems; with a Method, choosing an item runs it.
+  /// </summary>
+  [System.Web.UI.ParseChildren(false)]
+  public class DropDownBox : System.Web.UI.WebControls.WebControl, IValueControl
   {
+    public DropDownBox() : base(System.Web.UI.HtmlTextWriterTag.Select) { }
     public string DefaultValue { get; set; }
+    public string SelectedValue { get; set; }
     public string Bind { get; set; }
-    public new IEnumerable<DropDownItem> Items { get { return Controls.OfType<DropDownItem>(); } }
+    public string Method { get; set; }
+    public bool IsReadOnlyValue { get { return !Enabled; } }
+    public object Value { get { return SelectedValue ?? DefaultValue; } set { SelectedValue = Convert.ToString(value); } }
+    public void Post(string posted) { SelectedValue = posted; }
+    public IEnumerable<DropDownItem> Items { get { return Controls.OfType<DropDownItem>(); } }
+
+    protected override void AddAttributesToRender(System.Web.UI.HtmlTextWriter writer)
+    {
+      writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Name, UniqueID);
+      if (Method != null) writer.AddAttribute("onchange", Page.ClientScript.GetPostBackEventReference(this, ""));
+      base.AddAttributesToRender(writer);
+    }
+
+    protected override void RenderContents(System.Web.UI.HtmlTextWriter writer)
+    {
+      foreach (DropDownItem item in Items)
+      {
+        writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Value, item.Value);
+        if (item.Value == (string)Value) writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Selected, "selected");
+        writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Option);
+        writer.WriteEncodedText(item.Text ?? item.Value);
+        writer.RenderEndTag();
+      }
+    }
   }
 
   public class Button : System.Web.UI.WebControls.Button
@@ -72,6 +122,8 @@ namespace Welririx.UI.Web.Controls
     public string Method { get; set; }
   }
 
+  [System.Web.UI.ParseChildren(false)]
+  [System.Web.UI.PersistChildren(true)]
   public class NavigationBar : System.Web.UI.WebControls.WebControl
   {
     public NavigationBarItems Items { get { return new NavigationBarItems(this); } }
@@ -110,14 +162,99 @@ namespace Welririx.UI.Web.Controls
     public string InternalColumnID { get { return ID; } }
   }
 
+  /// <summary>
+  /// A table of rows, each with a selection box; its GridColumn children name the columns. With a Method,
+  /// selecting a row runs it. Editable columns take input.
+  /// </summary>
+  [System.Web.UI.ParseChildren(false)]
+  [System.Web.UI.PersistChildren(true)]
   public class Grid : System.Web.UI.WebControls.WebControl
   {
+    public Grid() : base(System.Web.UI.HtmlTextWriterTag.Table) { }
     public string KeyBind { get; set; }
+    public string Method { get; set; }
+    public bool MultiSelect { get; set; } = true;
     public GridState State { get; set; } = new GridState();
     public List<GridColumn> Columns { get { return State.Columns; } }
 
     public void AddData(object data) { State.AddData(data); }
     public void AddData(DataTable table, bool paging) { State.AddData(table); }
+
+    /// <summary>Takes the state kept for the grid, giving it this grid's columns the first time.</summary>
+    public void UseState(GridState state)
+    {
+      State = state;
+      if (State.KeyBind == null) State.KeyBind = KeyBind;
+      if (State.Columns.Count == 0) State.Columns.AddRange(Controls.OfType<GridColumn>());
+    }
+
+    /// <summary>Takes the selection and the edited cells posted for the grid.</summary>
+    public void Post(System.Collections.Specialized.NameValueCollection form)
+    {
+      var selected = (form[UniqueID + "$sel"] ?? "").Split(',');
+      for (int i = 0; i < State.Rows.Count; i++)
+      {
+        GridState.GridRow row = State.Rows[i];
+        row.Selected = selected.Contains(i.ToString());
+        for (int c = 0; c < row.Cells.Count; c++)
+        {
+          string posted = form[UniqueID + "$r" + i + "c" + c];
+          if (posted != null && posted != Convert.ToString(row.Cells[c].Value, System.Globalization.CultureInfo.InvariantCulture))
+          {
+            row.Cells[c].Value = posted;
+            row.Updated = true;
+          }
+        }
+      }
+    }
+
+    protected override void RenderContents(System.Web.UI.HtmlTextWriter writer)
+    {
+      var shown = State.Columns.Where(c => !c.HideAlways).ToList();
+      writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Tr);
+      writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Th);
+      writer.RenderEndTag();
+      foreach (GridColumn col in shown)
+      {
+        writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Th);
+        writer.WriteEncodedText(col.Header ?? col.ID);
+        writer.RenderEndTag();
+      }
+      writer.RenderEndTag();
+      string onclick = Method == null ? null : Page.ClientScript.GetPostBackEventReference(this, "");
+      for (int i = 0; i < State.Rows.Count; i++)
+      {
+        GridState.GridRow row = State.Rows[i];
+        writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Tr);
+        writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Td);
+        writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Type, MultiSelect ? "checkbox" : "radio");
+        writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Name, UniqueID + "$sel");
+        writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Value, i.ToString());
+        if (row.Selected) writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Checked, "checked");
+        if (onclick != null) writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Onclick, onclick);
+        writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Input);
+        writer.RenderEndTag();
+        writer.RenderEndTag();
+        for (int c = 0; c < row.Cells.Count; c++)
+        {
+          GridState.GridCell cell = row.Cells[c];
+          if (cell.Column.HideAlways) continue;
+          writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Td);
+          string text = Convert.ToString(cell.Value, System.Globalization.CultureInfo.InvariantCulture);
+          if (cell.Column.Editable)
+          {
+            writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Name, UniqueID + "$r" + i + "c" + c);
+            writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Value, text);
+            writer.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Input);
+            writer.RenderEndTag();
+          }
+          else
+            writer.WriteEncodedText(text);
+          writer.RenderEndTag();
+        }
+        writer.RenderEndTag();
+      }
+    }
   }
 
   /// <summary>

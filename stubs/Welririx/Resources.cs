@@ -154,6 +154,7 @@ namespace Welririx.Resources
   {
     public string ContactName { get; private set; } = "";
     public string ContactAddress { get; private set; } = "";
+    public override string ViewText { get { return ContactName + ", " + ContactAddress; } }
 
     public override Result InitView(object contactKey)
     {
