@@ -172,6 +172,8 @@ namespace Welririx.UI.Web.Controls
   {
     public Grid() : base(System.Web.UI.HtmlTextWriterTag.Table) { }
     public string KeyBind { get; set; }
+    /// <summary>A component path whose table gives the rows.</summary>
+    public string Bind { get; set; }
     public string Method { get; set; }
     public bool MultiSelect { get; set; } = true;
     public GridState State { get; set; } = new GridState();

@@ -130,12 +130,7 @@ namespace Welririx.UI.Web.Controls
         Response.Redirect(applet.CurrentView);
         return;
       }
-      foreach (Grid grid in All(this).OfType<Grid>())
-      {
-        var state = applet.VContext.ControlValues[grid.ID] as GridState;
-        if (state == null) applet.VContext.ControlValues[grid.ID] = state = new GridState();
-        grid.UseState(state);
-      }
+      UseGridStates(applet);
       if (IsPostBack)
       {
         PostBack(applet);
@@ -143,7 +138,21 @@ namespace Welririx.UI.Web.Controls
       }
       Host.Show();
       ShowContainers();
+      UseGridStates(applet);
       WriteValues(applet);
+    }
+
+    /// <summary>Gives each grid the state the host keeps for it; a bound grid without rows gets the bound table's.</summary>
+    private void UseGridStates(ChildVisualApplet applet)
+    {
+      foreach (Grid grid in All(this).OfType<Grid>())
+      {
+        var state = applet.VContext.ControlValues[grid.ID] as GridState;
+        if (state == null) applet.VContext.ControlValues[grid.ID] = state = new GridState();
+        grid.UseState(state);
+        if (!string.IsNullOrEmpty(grid.Bind) && state.Rows.Count == 0)
+          grid.AddData(applet.ResolveBind(grid.Bind));
+      }
     }
 
     /// <summary>Reads the posted values back, pushes bound ones into the components and runs the handler.</summary>

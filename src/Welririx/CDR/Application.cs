@@ -22,14 +22,29 @@ namespace Welririx.CDR
         public CDRProductFamily CDRProductFamily { get; private set; }
         public string RefundKeysBilling { get { return ""; } }
 
+        /// <summary>
+        /// What the deposit fees hold
+        /// </summary>
         public decimal TotalDeposits
         {
-            get { throw new NotImplementedException(); }
+            get { return FeeRows().Where(f => FeeClassOf(f) == "Deposit").Sum(f => Fee.DepositBalance(f)); }
         }
 
+        /// <summary>
+        /// Overpayment credit: money received by the payments in force beyond what they applied to fees,
+        /// and what credit transactions added or took
+        /// </summary>
         public decimal TotalOverpayments
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                DataTable paid = DataStore.Table("FeePaid");
+                decimal surplus = PaymentRows(FeePayment.Awaiting, FeePayment.Confirmed).Sum(p => (decimal)p["PaymentAmount"]
+                    - paid.Rows.Cast<DataRow>().Where(r => (int)r["PaymentKey"] == (int)p["PaymentKey"]).Sum(r => (decimal)r["AmountApplied"]));
+                return surplus + DataStore.Table("FeeTransaction").Rows.Cast<DataRow>()
+                    .Where(r => (int)r["ApplicationKey"] == ApplicationKey && FeeTransaction.CreditTypes.Contains((string)r["TransactionType"]))
+                    .Sum(r => (decimal)r["Amount"]);
+            }
         }
 
         public Result LoadByKey()
@@ -121,14 +136,36 @@ namespace Welririx.CDR
         #endregion
 
         #region Queries
+        /// <summary>
+        /// The overpayment credit, as a negative number
+        /// </summary>
         public Result GetOverpaymentBalance(ref decimal balance, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            balance = -TotalOverpayments;
+            return Result.Success;
         }
 
+        /// <summary>
+        /// For each fee key given at an index, minus what that fee still owes at the same index; with
+        /// IncludePartial, what the fees given still owe together, part payments included, at index 4
+        /// </summary>
         public Result GetAllBalances(decimal[] balances, APFeeBalanceFlags flags, int[] feeKeys, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            decimal owed = 0m;
+            for (int i = 0; i < feeKeys.Length; i++)
+            {
+                DataRow fee = DataStore.Find("ApplicationFee", feeKeys[i]);
+                if (fee != null && (int)fee["ApplicationKey"] == ApplicationKey)
+                {
+                    balances[i] = -Fee.Balance(fee);
+                    owed += Fee.Balance(fee);
+                }
+            }
+            if ((flags & APFeeBalanceFlags.IncludePartial) != 0)
+            {
+                balances[4] = owed;
+            }
+            return Result.Success;
         }
 
         public Result GetUnpaidFees(out DataSet fees, CDRProductFamily family)

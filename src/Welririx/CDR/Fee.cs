@@ -15,13 +15,36 @@ namespace Welririx.CDR
     {
         #region Balance rule
         /// <summary>
-        /// What the payments still in force (awaiting confirmation or confirmed) applied to a fee
+        /// What was applied to a fee: by the payments still in force (awaiting confirmation or confirmed),
+        /// and without a payment (key 1) out of overpayment credit or deposits
         /// </summary>
         public static decimal AmountPaid(int feeKey)
         {
             return DataStore.Table("FeePaid").Rows.Cast<DataRow>()
-                .Where(r => (int)r["ApplicationFeeKey"] == feeKey && FeePayment.IsInForce((int)r["PaymentKey"]))
+                .Where(r => (int)r["ApplicationFeeKey"] == feeKey && ((int)r["PaymentKey"] <= 1 || FeePayment.IsInForce((int)r["PaymentKey"])))
                 .Sum(r => (decimal)r["AmountApplied"]);
+        }
+
+        /// <summary>
+        /// Records an amount applied to a fee, by a payment or (key 1) out of credit or deposits
+        /// </summary>
+        public static void Apply(int paymentKey, int feeKey, decimal amount)
+        {
+            DataRow row = DataStore.NewRow("FeePaid");
+            row["PaymentKey"] = paymentKey;
+            row["ApplicationFeeKey"] = feeKey;
+            row["AmountApplied"] = amount;
+        }
+
+        /// <summary>
+        /// What a deposit fee still holds: what was paid on it, less what was applied, cleared or refunded from it
+        /// </summary>
+        public static decimal DepositBalance(DataRow fee)
+        {
+            int feeKey = (int)fee["ApplicationFeeKey"];
+            return AmountPaid(feeKey) + DataStore.Table("FeeTransaction").Rows.Cast<DataRow>()
+                .Where(r => (int)r["ApplicationFeeKey"] == feeKey && FeeTransaction.DepositTypes.Contains((string)r["TransactionType"]))
+                .Sum(r => (decimal)r["Amount"]);
         }
 
         /// <summary>

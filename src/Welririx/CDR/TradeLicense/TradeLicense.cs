@@ -60,7 +60,13 @@ namespace Welririx.CDR.TradeLicense
 
         public Result Update()
         {
-            throw new NotImplementedException();
+            DataRow row = DataStore.Find("TradeLicense", TradeLicenseKey);
+            if (row == null)
+            {
+                return Result.NoDataFound;
+            }
+            row["LastActivityDateTime"] = LastActivityDateTime;
+            return Result.Success;
         }
 
         public Result BeginTransaction(string name)
@@ -78,21 +84,70 @@ namespace Welririx.CDR.TradeLicense
             return DataStore.RollBackTransaction();
         }
 
+        /// <summary>
+        /// Advances the workflow: once no fee owes anything, the licence's fees are paid
+        /// </summary>
         public Result ProcessNextState()
         {
-            throw new NotImplementedException();
+            DataRow row = DataStore.Find("TradeLicense", TradeLicenseKey);
+            if (row == null)
+            {
+                return Result.NoDataFound;
+            }
+            if (((Application)Application).FeeRows().All(f => Fee.Balance(f) <= 0m))
+            {
+                row["WorkflowState"] = "Fees Paid";
+            }
+            return Result.Success;
         }
         #endregion
 
         #region Applicants
+        /// <summary>
+        /// The licence's contacts that are not its licensee, for the payee grids
+        /// </summary>
+        public DataTable AdditionalContacts
+        {
+            get
+            {
+                DataTable table = new DataTable("LicenseContact");
+                table.Columns.Add("ApplicantKey", typeof(int));
+                table.Columns.Add("Name", typeof(string));
+                table.Columns.Add("Address", typeof(string));
+                foreach (DataRow row in ContactRows().Where(r => !(bool)r["IsPrimary"]))
+                {
+                    LicenseContact contact = new LicenseContact { ApplicantKey = (int)row["ApplicantKey"] };
+                    contact.LoadByKey();
+                    table.Rows.Add(contact.ApplicantKey, contact.Contact.Identity.FirstName + " " + contact.Contact.Identity.LastName,
+                        contact.Contact.AddressLine1 + ", " + contact.Contact.City);
+                }
+                return table;
+            }
+        }
+
+        private System.Collections.Generic.IEnumerable<DataRow> ContactRows()
+        {
+            return DataStore.Table("LicenseContact").Rows.Cast<DataRow>().Where(r => (int)r["TradeLicenseKey"] == TradeLicenseKey);
+        }
+
+        /// <summary>
+        /// The account holder responsible for the licence's fees: its primary applicant
+        /// </summary>
         public Result GetRespAccountHolder(ref ICommonApplicant holder)
         {
-            throw new NotImplementedException();
+            return GetPrimaryApplicant(ref holder);
         }
 
         public Result GetPrimaryApplicant(ref ICommonApplicant applicant)
         {
-            throw new NotImplementedException();
+            DataRow row = ContactRows().FirstOrDefault(r => (bool)r["IsPrimary"]);
+            if (row == null)
+            {
+                return Result.NoDataFound;
+            }
+            LicenseContact primary = new LicenseContact { ApplicantKey = (int)row["ApplicantKey"] };
+            applicant = primary;
+            return primary.LoadByKey();
         }
         #endregion
 
