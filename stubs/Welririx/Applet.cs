@@ -87,6 +87,8 @@ namespace Welririx.UI.Web
     public Dictionary<string, string> SwappedViews { get; } = new Dictionary<string, string>();
     public List<VisualDelegate> ContainerChildren { get; } = new List<VisualDelegate>();
     public HashSet<string> DisabledControls { get; } = new HashSet<string>();
+    /// <summary>The controls the applet hid while loading its view, kept hidden on the later requests.</summary>
+    public HashSet<string> HiddenControls { get; } = new HashSet<string>();
     public Dictionary<string, List<string>> RemovedItems { get; } = new Dictionary<string, List<string>>();
     internal EventDelegate CloseCallback { get; set; }
 

@@ -136,10 +136,21 @@ namespace Welririx.UI.Web.Controls
         PostBack(applet);
         return;
       }
+      bool loading = applet.ViewChanged;
       Host.Show();
       ShowContainers();
       UseGridStates(applet);
+      KeepHidden(applet, loading);
       WriteValues(applet);
+    }
+
+    /// <summary>Notes the controls InitialLoad hid on this request; on a later request, hides them again.</summary>
+    private void KeepHidden(ChildVisualApplet applet, bool loading)
+    {
+      if (loading) applet.HiddenControls.Clear();
+      foreach (System.Web.UI.Control control in All(this).Where(c => c.ID != null))
+        if (loading && !control.Visible) applet.HiddenControls.Add(control.ID);
+        else if (applet.HiddenControls.Contains(control.ID)) control.Visible = false;
     }
 
     /// <summary>Gives each grid the state the host keeps for it; a bound grid without rows gets the bound table's.</summary>

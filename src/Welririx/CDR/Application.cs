@@ -199,9 +199,14 @@ namespace Welririx.CDR
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The fees that still owe something and whose fee type may be waived
+        /// </summary>
         public Result GetWaivableFees(out DataSetPager fees, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            fees = new DataSetPager(DataSetOf(FeeTable(FeeRows().Where(f => Fee.Balance(f) > 0m
+                && (bool)DataStore.Find("FeeType", (int)f["FeeTypeKey"])["IsWaivable"]))));
+            return Result.Success;
         }
 
         /// <summary>

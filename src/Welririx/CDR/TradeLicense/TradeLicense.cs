@@ -212,9 +212,27 @@ namespace Welririx.CDR.TradeLicense
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Waives the licence's fees of these keys, so they owe nothing; hides them in the application when asked
+        /// </summary>
         public Result WaiveFees(ArrayList feeKeys, string comment, bool hide)
         {
-            throw new NotImplementedException();
+            foreach (int feeKey in feeKeys)
+            {
+                DataRow fee = DataStore.Find("ApplicationFee", feeKey);
+                if (fee == null || (int)fee["ApplicationKey"] != Application.ApplicationKey)
+                {
+                    continue;
+                }
+                fee["IsWaived"] = true;
+                fee["FeeStatus"] = "W";
+                fee["IsHidden"] = hide;
+                if (!string.IsNullOrEmpty(comment))
+                {
+                    fee["Comments"] = comment;
+                }
+            }
+            return Result.Success;
         }
 
         /// <summary>
