@@ -194,9 +194,13 @@ namespace Welririx.CDR
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The fees something was paid on, by payments in force or out of credit or deposits
+        /// </summary>
         public Result GetPaidFees(out DataSet fees, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            fees = DataSetOf(FeeTable(FeeRows().Where(f => Fee.AmountPaid((int)f["ApplicationFeeKey"]) > 0m)));
+            return Result.Success;
         }
 
         public Result GetWaivableFees(out DataSetPager fees, CDRProductFamily family)

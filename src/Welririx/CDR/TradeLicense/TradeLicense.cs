@@ -256,9 +256,20 @@ namespace Welririx.CDR.TradeLicense
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Refunds the fee's TotalAmount to the licensee: what was paid on the fee goes down by it
+        /// </summary>
         public Result RefundFee(IFee fee, IFeeTransaction transaction, ISupervisorApproval approval)
         {
-            throw new NotImplementedException();
+            decimal amount = fee.TotalAmount;
+            if (amount <= 0m)
+            {
+                return new Result(this, 2290993, ResultSeverity.Error, "The refund amount is not greater than zero.");
+            }
+            Fee.Apply(1, fee.ApplicationFeeKey, -amount);
+            ((FeeTransaction)transaction).Record(FeeTransaction.FeeRefund, Application.ApplicationKey, fee.ApplicationFeeKey, 1, -amount);
+            RefundTransaction.Record(Application.ApplicationKey, fee.ApplicationFeeKey, Licensee.ContactKey, amount);
+            return Result.Success;
         }
         #endregion
     }
