@@ -215,7 +215,7 @@ namespace Welririx.UI.Web.Controls
     /// <summary>Writes control values and bound component values into the controls, and the messages above the form.</summary>
     private void WriteValues(ChildVisualApplet applet)
     {
-      foreach (IValueControl control in All(this).OfType<IValueControl>())
+      foreach (IValueControl control in All(this).OfType<IValueControl>().ToList())
       {
         if (!string.IsNullOrEmpty(control.Bind)) control.Value = applet.ResolveBind(control.Bind);
         else if (applet.VContext.ControlValues.ContainsKey(control.ID)) control.Value = applet.VContext.ControlValues[control.ID];
