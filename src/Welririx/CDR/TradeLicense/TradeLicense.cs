@@ -241,9 +241,20 @@ namespace Welririx.CDR.TradeLicense
         #endregion
 
         #region Overpayments, deposits and refunds
+        /// <summary>
+        /// Moves overpayment credit from this licence's application to the target licence's; the target is loaded by its key,
+        /// which is all a licence chosen in the popup carries
+        /// </summary>
         public Result TransferOverPayments(ITradeLicense target, IFeeTransaction transaction)
         {
-            throw new NotImplementedException();
+            if (target.LoadByKey().IsNoDataFound)
+            {
+                return new Result(this, 2291011, ResultSeverity.Error, "The licence to transfer to was not found.");
+            }
+            FeeTransaction record = (FeeTransaction)transaction;
+            record.Record(FeeTransaction.OverpaymentTransferOut, Application.ApplicationKey, 1, 1, -transaction.Amount);
+            record.Record(FeeTransaction.OverpaymentTransferIn, target.Application.ApplicationKey, 1, 1, transaction.Amount);
+            return Result.Success;
         }
 
         public Result RefundDeposits(ArrayList fees, ref ArrayList refundTransactions, IContact payee, ILicenseContact applicant, IFeeTransaction transaction, ISupervisorApproval approval)
@@ -251,9 +262,18 @@ namespace Welririx.CDR.TradeLicense
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Pays overpayment credit back to the payee's contact: the credit is lowered by the amount
+        /// </summary>
         public Result RefundOverpayments(ref IRefundTransaction refund, ILicenseContact payee, IFeeTransaction transaction, ISupervisorApproval approval)
         {
-            throw new NotImplementedException();
+            if (payee.LoadByKey().IsNoDataFound)
+            {
+                return new Result(this, 2291012, ResultSeverity.Error, "The payee was not found.");
+            }
+            ((FeeTransaction)transaction).Record(FeeTransaction.OverpaymentRefund, Application.ApplicationKey, 1, 1, -transaction.Amount);
+            refund.RefundTransactionNumber = RefundTransaction.Record(Application.ApplicationKey, 1, payee.Contact.ContactKey, transaction.Amount);
+            return Result.Success;
         }
 
         public Result RefundFee(IFee fee, IFeeTransaction transaction, ISupervisorApproval approval)
