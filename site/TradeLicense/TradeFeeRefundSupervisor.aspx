@@ -8,7 +8,7 @@
   <wx:HTMLComments ID="HTMLSupervisorComments" Bind="FeeTransaction.Comments" runat="server" />
 </wx:GroupBox>
 <wx:NavigationBar ID="nbFeeRefundSupervisor" runat="server">
-  <wx:Button ID="btnPrevious" Text="Previous" Method="OnFeeRefundPrevious" runat="server" />
+  <wx:Button ID="btnPrevious" Text="Previous" Predefined="Previous" Method="OnFeeRefundPrevious" runat="server" />
   <wx:Button ID="btnRefund" Text="Refund" Method="OnFeeRefund" runat="server" />
 </wx:NavigationBar>
 </form></body></html>
