@@ -3,5 +3,5 @@
   <wx:GridColumn ID="gcApplicantKey" Header="#" Bind="ApplicantKey" runat="server" />
   <wx:GridColumn ID="gcName" Header="Name" Bind="Name" runat="server" />
   <wx:GridColumn ID="gcAddress" Header="Address" Bind="Address" runat="server" />
-  <wx:GridColumn ID="gcRespAccountHolder" Header="Responsible" HideAlways="true" runat="server" />
+  <wx:GridColumn ID="gcRespAccountHolder" Header="Responsible" Bind="RespAccountHolder" HideAlways="true" runat="server" />
 </wx:Grid>

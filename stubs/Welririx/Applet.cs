@@ -96,6 +96,14 @@ namespace Welririx.UI.Web
     internal Result DoSetDefaultValues() { return SetDefaultValues(); }
     internal Result DoInitialLoad() { return InitialLoad(); }
     internal Result DoRetrieveStateSettings() { return RetrieveStateSettings(); }
+    /// <summary>Hands each grid with edited rows to the applet, which saves the edits it accepts.</summary>
+    internal Result DoUpdateGridRows()
+    {
+      Result res = Result.Success;
+      foreach (GridState gs in VContext.ControlValues.Values.OfType<GridState>().Where(g => g.UpdatedRows.Count > 0).ToList())
+        res += UpdateGridRows(gs);
+      return res;
+    }
     internal void DoSaveStateSettings(bool final)
     {
       SaveStateSettings(final);
@@ -383,15 +391,12 @@ namespace Welririx.UI.Web
       return null;
     }
 
+    /// <summary>Keeps the edits of the grids' edited rows: they are no longer pending.</summary>
     public Result SaveGridData()
     {
-      Result res = Result.Success;
-      foreach (object value in VContext.ControlValues.Values.Cast<object>().ToList())
-      {
-        var gs = value as GridState;
-        if (gs != null && gs.UpdatedRows.Count > 0) res += UpdateGridRows(gs);
-      }
-      return res;
+      foreach (GridState gs in VContext.ControlValues.Values.OfType<GridState>())
+        foreach (GridState.GridRow row in gs.UpdatedRows) row.Updated = false;
+      return Result.Success;
     }
 
     public static T ConvertValue<T>(object value)
@@ -464,6 +469,7 @@ namespace Welririx.UI.Web
     {
       ChildVisualApplet applet = Applet;
       Result res = applet.DoRetrieveStateSettings();
+      res += applet.DoUpdateGridRows();
       res += Invoke(applet, method, args);
       return Finish(res);
     }

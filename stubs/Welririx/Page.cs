@@ -225,6 +225,10 @@ namespace Welririx.UI.Web.Controls
           ((System.Web.UI.Control)control).Parent.Controls.AddAt(((System.Web.UI.Control)control).Parent.Controls.IndexOf((System.Web.UI.Control)control) + 1,
             new LiteralControl("<span class=\"validation\">" + HttpUtility.HtmlEncode(message) + "</span>"));
       }
+      foreach (Grid grid in All(this).OfType<Grid>().ToList())
+        foreach (var cell in applet.ValidationMessages.Where(v => v.Key.StartsWith(grid.ID + "!")))
+          grid.Parent.Controls.AddAt(grid.Parent.Controls.IndexOf(grid) + 1,
+            new LiteralControl("<span class=\"validation\">" + HttpUtility.HtmlEncode(cell.Value) + "</span>"));
       foreach (System.Web.UI.WebControls.WebControl control in All(this).OfType<System.Web.UI.WebControls.WebControl>())
         if (control.ID != null && applet.DisabledControls.Contains(control.ID)) control.Enabled = false;
       applet.ValidationMessages.Clear();

@@ -31,6 +31,31 @@ namespace Welririx.CDR
         }
 
         /// <summary>
+        /// The deposit fees that hold something, the columns named by the Bind of the deposit grids; the amount
+        /// to refund is at first all the deposit holds
+        /// </summary>
+        public DataTable DepositFees
+        {
+            get
+            {
+                DataTable table = new DataTable("Deposit");
+                table.Columns.Add("ApplicationFeeKey", typeof(int));
+                table.Columns.Add("FeeDescription", typeof(string));
+                table.Columns.Add("TotalDepositAmount", typeof(decimal));
+                table.Columns.Add("RefundDepositAmount", typeof(decimal));
+                foreach (DataRow fee in FeeRows().Where(f => FeeClassOf(f) == "Deposit"))
+                {
+                    decimal balance = Fee.DepositBalance(fee);
+                    if (balance > 0m)
+                    {
+                        table.Rows.Add(fee["ApplicationFeeKey"], DataStore.Find("FeeType", (int)fee["FeeTypeKey"])["FeeDescription"], balance, balance);
+                    }
+                }
+                return table;
+            }
+        }
+
+        /// <summary>
         /// Overpayment credit: money received by the payments in force beyond what they applied to fees,
         /// and what credit transactions added or took
         /// </summary>
@@ -218,9 +243,26 @@ namespace Welririx.CDR
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Clears what each of the application's deposit fees given still holds, by a transaction with the
+        /// reason, authorisation, comments and budget number given
+        /// </summary>
         public Result ClearDeposits(ArrayList feeKeys, IFeeTransaction transaction)
         {
-            throw new NotImplementedException();
+            foreach (int feeKey in feeKeys)
+            {
+                DataRow fee = DataStore.Find("ApplicationFee", feeKey);
+                if (fee == null || (int)fee["ApplicationKey"] != ApplicationKey || FeeClassOf(fee) != "Deposit")
+                {
+                    continue;
+                }
+                decimal balance = Fee.DepositBalance(fee);
+                if (balance > 0m)
+                {
+                    ((FeeTransaction)transaction).Record(FeeTransaction.DepositCleared, ApplicationKey, feeKey, 1, -balance);
+                }
+            }
+            return Result.Success;
         }
         #endregion
     }

@@ -246,9 +246,36 @@ namespace Welririx.CDR.TradeLicense
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Refunds each deposit fee given by its refund amount to the payee (the contact given, else the applicant's
+        /// contact); gives the numbers of the deposit refund transactions. Nothing is refunded if one amount is not
+        /// above zero or is more than its deposit holds.
+        /// </summary>
         public Result RefundDeposits(ArrayList fees, ref ArrayList refundTransactions, IContact payee, ILicenseContact applicant, IFeeTransaction transaction, ISupervisorApproval approval)
         {
-            throw new NotImplementedException();
+            foreach (IFee fee in fees)
+            {
+                DataRow row = DataStore.Find("ApplicationFee", fee.ApplicationFeeKey);
+                if (fee.RefundDepositAmount <= 0m)
+                {
+                    return new Result(this, 2290993, ResultSeverity.Error, "The refund amount must be greater than zero.");
+                }
+                if (row == null || (int)row["ApplicationKey"] != Application.ApplicationKey || fee.RefundDepositAmount > Fee.DepositBalance(row))
+                {
+                    return new Result(this, 2290994, ResultSeverity.Error, "The refund amount is more than the deposit holds.");
+                }
+            }
+            int contactKey = payee.ContactKey;
+            if (contactKey <= 1 && applicant.LoadByKey().IsSuccess)
+            {
+                contactKey = applicant.Contact.ContactKey;
+            }
+            foreach (IFee fee in fees)
+            {
+                refundTransactions.Add(((FeeTransaction)transaction).Record(FeeTransaction.DepositRefund, Application.ApplicationKey, fee.ApplicationFeeKey, 1, -fee.RefundDepositAmount));
+                RefundTransaction.Record(Application.ApplicationKey, fee.ApplicationFeeKey, contactKey, fee.RefundDepositAmount);
+            }
+            return Result.Success;
         }
 
         public Result RefundOverpayments(ref IRefundTransaction refund, ILicenseContact payee, IFeeTransaction transaction, ISupervisorApproval approval)
