@@ -27,8 +27,18 @@ namespace Welririx.UI.Web.Controls
   {
     public enum TextFormats { Default, Language, Nonlocalized, Currency }
     public string Bind { get; set; }
+    /// <summary>Currency: the value is a decimal when the text reads as one.</summary>
+    public TextFormats FormatType { get; set; }
     public bool IsReadOnlyValue { get { return ReadOnly; } }
-    public object Value { get { return Text; } set { Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); } }
+    public object Value
+    {
+      get
+      {
+        decimal amount;
+        return FormatType == TextFormats.Currency && decimal.TryParse(Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out amount) ? (object)amount : Text;
+      }
+      set { Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); }
+    }
     public void Post(string posted) { Text = posted ?? ""; }
   }
 

@@ -117,7 +117,17 @@ namespace Welririx.UI.Web.Controls
           container.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(child.Applet.ViewText ?? "")));
         else if (url != null)
           container.Controls.Add(LoadControl(url));
+        NoteValues();
       }
+    }
+
+    private readonly Dictionary<IValueControl, object> m_Noted = new Dictionary<IValueControl, object>();
+
+    /// <summary>Notes the values of the controls not noted yet: a value the applet sets directly then wins over the kept one.</summary>
+    private void NoteValues()
+    {
+      foreach (IValueControl control in All(this).OfType<IValueControl>())
+        if (!m_Noted.ContainsKey(control)) m_Noted[control] = control.Value;
     }
 
     protected override void OnLoad(EventArgs e)
@@ -136,6 +146,7 @@ namespace Welririx.UI.Web.Controls
         PostBack(applet);
         return;
       }
+      NoteValues();
       Host.Show();
       ShowContainers();
       UseGridStates(applet);
@@ -217,8 +228,9 @@ namespace Welririx.UI.Web.Controls
     {
       foreach (IValueControl control in All(this).OfType<IValueControl>())
       {
+        object noted;
         if (!string.IsNullOrEmpty(control.Bind)) control.Value = applet.ResolveBind(control.Bind);
-        else if (applet.VContext.ControlValues.ContainsKey(control.ID)) control.Value = applet.VContext.ControlValues[control.ID];
+        else if (applet.VContext.ControlValues.ContainsKey(control.ID) && m_Noted.TryGetValue(control, out noted) && Equals(noted, control.Value)) control.Value = applet.VContext.ControlValues[control.ID];
         applet.VContext.ControlValues[control.ID] = control.Value;
         string message;
         if (applet.ValidationMessages.TryGetValue(control.ID, out message))

@@ -213,9 +213,13 @@ namespace Welririx.CDR
             return Result.Success;
         }
 
+        /// <summary>
+        /// The confirmed payments
+        /// </summary>
         public Result GetPaidFeePayments(out DataSetPager payments, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            payments = new DataSetPager(DataSetOf(PaymentTable(PaymentRows(FeePayment.Confirmed))));
+            return Result.Success;
         }
 
         public Result ClearDeposits(ArrayList feeKeys, IFeeTransaction transaction)

@@ -111,9 +111,28 @@ namespace Welririx.CDR
             CardExpirationDate = other.CardExpirationDate;
         }
 
+        /// <summary>
+        /// The fees this payment paid: fee key, description, budget number and amount applied
+        /// </summary>
         public Result GetFeesPaidByPaymentKey(out DataSet fees)
         {
-            throw new NotImplementedException();
+            DataTable table = new DataTable("FeePaid");
+            table.Columns.Add("ApplicationFeeKey", typeof(int));
+            table.Columns.Add("FeeDescription", typeof(string));
+            table.Columns.Add("BudgetNumber", typeof(string));
+            table.Columns.Add("AmountApplied", typeof(decimal));
+            foreach (DataRow paid in DataStore.Table("FeePaid").Rows)
+            {
+                if ((int)paid["PaymentKey"] == PaymentKey)
+                {
+                    DataRow fee = DataStore.Find("ApplicationFee", (int)paid["ApplicationFeeKey"]);
+                    DataRow type = DataStore.Find("FeeType", (int)fee["FeeTypeKey"]);
+                    table.Rows.Add(paid["ApplicationFeeKey"], type["FeeDescription"], fee["BudgetNumber"], paid["AmountApplied"]);
+                }
+            }
+            fees = new DataSet();
+            fees.Tables.Add(table);
+            return Result.Success;
         }
 
         public DataProvider GetProvider()

@@ -162,9 +162,23 @@ namespace Welririx.CDR.TradeLicense
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Saves the amount confirmed of a payment awaiting confirmation; once that reaches the payment's
+        /// amount, the payment is confirmed
+        /// </summary>
         public Result ConfirmPayment(IFeePayment payment)
         {
-            throw new NotImplementedException();
+            DataRow row = PaymentRow(payment.PaymentKey, FeePayment.Awaiting);
+            if (row == null)
+            {
+                return new Result(this, 2291002, ResultSeverity.Error, "The payment is not awaiting confirmation.");
+            }
+            row["AmountConfirmed"] = payment.AmountConfirmed;
+            if (payment.AmountConfirmed >= (decimal)row["PaymentAmount"])
+            {
+                row["Status"] = FeePayment.Confirmed;
+            }
+            return Result.Success;
         }
 
         /// <summary>
@@ -190,9 +204,20 @@ namespace Welririx.CDR.TradeLicense
             return Result.Success;
         }
 
+        /// <summary>
+        /// Reverses a confirmed payment: what it applied to fees is taken back, and the transaction records
+        /// the reversal with its reason
+        /// </summary>
         public Result ReversePayment(IFeePayment payment, IFeeTransaction transaction)
         {
-            throw new NotImplementedException();
+            DataRow row = PaymentRow(payment.PaymentKey, FeePayment.Confirmed);
+            if (row == null)
+            {
+                return new Result(this, 2291003, ResultSeverity.Error, "The payment is not confirmed.");
+            }
+            row["Status"] = FeePayment.Reversed;
+            ((FeeTransaction)transaction).Record(FeeTransaction.PaymentReversed, Application.ApplicationKey, 1, payment.PaymentKey, -(decimal)row["PaymentAmount"]);
+            return Result.Success;
         }
 
         public Result ReversePaymentBilling(Welririx.Billing.IPayment payment)

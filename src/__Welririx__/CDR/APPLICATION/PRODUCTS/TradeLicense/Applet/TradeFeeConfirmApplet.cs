@@ -248,7 +248,6 @@ namespace Welririx.CDR.TradeLicense
 			{
 				sPageUrl = PagePath + "/" + sPreviousPage;
 				SetViewPage(sPageUrl);
-				AddCurrentPage(sPreviousPage);
 			}
 		}
 
