@@ -12,7 +12,7 @@ namespace Welririx.CDR.TradeLicense
 	/// <summary>
 	/// Summary description for TradeConfirmReceiptCreditDebit.
 	/// </summary>
-	public abstract class TradeConfirmReceiptCreditDebit : System.Web.UI.UserControl
+	public abstract class TradeFeeConfirmReceiptCreditDebit : System.Web.UI.UserControl
 	{
 		#region Declarations...
 	
