@@ -27,6 +27,8 @@ namespace Welririx.UI.Web.Controls
   {
     public enum TextFormats { Default, Language, Nonlocalized, Currency }
     public string Bind { get; set; }
+    /// <summary>With AutoPostBack, a change of the text runs it.</summary>
+    public string Method { get; set; }
     public bool IsReadOnlyValue { get { return ReadOnly; } }
     public object Value { get { return Text; } set { Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); } }
     public void Post(string posted) { Text = posted ?? ""; }
@@ -51,6 +53,8 @@ namespace Welririx.UI.Web.Controls
   public class CheckBox : System.Web.UI.WebControls.CheckBox, IValueControl
   {
     public string Bind { get; set; }
+    /// <summary>With AutoPostBack, a click runs it.</summary>
+    public string Method { get; set; }
     public bool IsReadOnlyValue { get { return !Enabled; } }
     public object Value { get { return Checked; } set { Checked = value is bool ? (bool)value : Convert.ToString(value) == "True"; } }
     public void Post(string posted) { Checked = posted != null; }

@@ -161,7 +161,7 @@ namespace Welririx.UI.Web.Controls
       foreach (IValueControl control in All(this).OfType<IValueControl>())
       {
         var web = (System.Web.UI.Control)control;
-        if (control.IsReadOnlyValue) continue;
+        if (control.IsReadOnlyValue || applet.DisabledControls.Contains(control.ID)) continue;
         control.Post(Request.Form[web.UniqueID]);
         applet.VContext.ControlValues[control.ID] = control.Value;
         if (!string.IsNullOrEmpty(control.Bind) && !PushBound(applet, control.Bind, control.Value))
@@ -180,7 +180,8 @@ namespace Welririx.UI.Web.Controls
         foreach (System.Web.UI.Control c in All(this))
         {
           if (c is Button && Request.Form[c.UniqueID] != null) method = ((Button)c).Method;
-          else if (c.UniqueID == target) method = (c as TextButton)?.Method ?? (c as Grid)?.Method ?? (c as DropDownBox)?.Method;
+          else if (c.UniqueID == target) method = (c as TextButton)?.Method ?? (c as Grid)?.Method ?? (c as DropDownBox)?.Method
+            ?? (c as EditBox)?.Method ?? (c as CheckBox)?.Method;
           if (method != null) break;
         }
         applet.VContext.SourceID = target;
@@ -215,7 +216,7 @@ namespace Welririx.UI.Web.Controls
     /// <summary>Writes control values and bound component values into the controls, and the messages above the form.</summary>
     private void WriteValues(ChildVisualApplet applet)
     {
-      foreach (IValueControl control in All(this).OfType<IValueControl>())
+      foreach (IValueControl control in All(this).OfType<IValueControl>().ToList())
       {
         if (!string.IsNullOrEmpty(control.Bind)) control.Value = applet.ResolveBind(control.Bind);
         else if (applet.VContext.ControlValues.ContainsKey(control.ID)) control.Value = applet.VContext.ControlValues[control.ID];

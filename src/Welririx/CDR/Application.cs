@@ -85,7 +85,7 @@ namespace Welririx.CDR
         /// <summary>
         /// A table of fees, the columns named by the Bind of the grids
         /// </summary>
-        private static DataTable FeeTable(IEnumerable<DataRow> fees)
+        internal static DataTable FeeTable(IEnumerable<DataRow> fees)
         {
             DataTable table = new DataTable("Fee");
             table.Columns.Add("Fee.ApplicationFeeKey", typeof(int));
@@ -184,9 +184,21 @@ namespace Welririx.CDR
             return Result.Success;
         }
 
+        /// <summary>
+        /// The fees that still owe something, hidden and at-cost ones too, loaded
+        /// </summary>
         public Result GetUnpaidFees(out IFeeCollection fees, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            Result result = Result.Success;
+            FeeCollection unpaid = new FeeCollection();
+            foreach (DataRow row in FeeRows().Where(f => Fee.Balance(f) > 0m))
+            {
+                Fee fee = new Fee { ApplicationFeeKey = (int)row["ApplicationFeeKey"] };
+                result += fee.LoadByKey();
+                unpaid.Add(fee);
+            }
+            fees = unpaid;
+            return result;
         }
 
         public Result GetUnpaidAtCostFees(ref DataSet fees, CDRProductFamily family)

@@ -68,8 +68,13 @@ namespace Welririx.CDR
         public CDRProductFamily CDRProductFamily { get; set; }
         public int FeeType { get; set; } = 1;
         public FeeTypeVersion FeeTypeVersion { get; private set; } = new FeeTypeVersion();
-        public string FeeCode { get { return m_FeeType == null ? "" : m_FeeType.FeeCode; } }
-        public string FeeDescription { get { return m_FeeType == null ? "" : m_FeeType.FeeDescription; } }
+        public string FeeCode { get { return m_FeeType == null ? "" : m_FeeType.FeeCode; } set { (m_FeeType = m_FeeType ?? new TradeLicense.FeeType()).FeeCode = value; } }
+        public string FeeDescription { get { return m_FeeType == null ? "" : m_FeeType.FeeDescription; } set { (m_FeeType = m_FeeType ?? new TradeLicense.FeeType()).FeeDescription = value; } }
+
+        /// <summary>
+        /// The fee group a new fee was entered under, checked against its fee type when it is added
+        /// </summary>
+        public FeeGroup FeeGroup { get; private set; } = new FeeGroup();
         public FeeStatus FeeStatus { get; set; }
         public decimal Quantity { get; set; }
         public decimal Value { get; set; }
@@ -120,6 +125,16 @@ namespace Welririx.CDR
             BudgetNumber = new BudgetNumber { Code = (string)row["BudgetNumber"] };
             SourceBudgetNumber = new BudgetNumber { Code = (string)row["SourceBudgetNumber"] };
             return result;
+        }
+
+        /// <summary>
+        /// Takes a fee type: its key, code, description, amount limits and whether it may be waived
+        /// </summary>
+        internal void TakeFeeType(TradeLicense.FeeType type)
+        {
+            FeeType = type.FeeTypeKey;
+            m_FeeType = type;
+            FeeTypeVersion = type.Version();
         }
 
         public static FeeStatus StatusOf(string code)
@@ -173,9 +188,44 @@ namespace Welririx.CDR
             AdjLineItemSetupKey = other.AdjLineItemSetupKey;
         }
 
+        /// <summary>
+        /// Saves what changed since the copy taken when the fee was opened (quantity and value, the total
+        /// within the fee type's limits, waived, hidden, lien, comments) and records the change as a
+        /// FeeAdjusted transaction of the difference in total, with the reason given
+        /// </summary>
         public Result ModifyFee(IFee oldFee, string reason)
         {
-            throw new NotImplementedException();
+            DataRow row = DataStore.Find("ApplicationFee", ApplicationFeeKey);
+            if (row == null || oldFee.ApplicationFeeKey != ApplicationFeeKey)
+            {
+                return new Result(this, 2406996, ResultSeverity.Error, "The fee is not the one opened.");
+            }
+            if (m_FeeType != null)
+            {
+                TotalAmount = m_FeeType.TotalFor(Value, Quantity);
+            }
+            bool changed = false;
+            Action<string, object, object> save = (column, now, then) =>
+            {
+                if (!Equals(now, then))
+                {
+                    row[column] = now;
+                    changed = true;
+                }
+            };
+            save("Quantity", Quantity, oldFee.Quantity);
+            save("Value", Value, oldFee.Value);
+            save("TotalAmount", TotalAmount, oldFee.TotalAmount);
+            save("IsWaived", IsWaived, oldFee.IsWaived);
+            save("FeeStatus", IsWaived ? "W" : "U", oldFee.IsWaived ? "W" : "U");
+            save("IsHidden", IsHiddenInApplication, oldFee.IsHiddenInApplication);
+            save("IsLiened", IsBillLiened, oldFee.IsBillLiened);
+            save("Comments", Comments ?? "", oldFee.Comments ?? "");
+            if (changed)
+            {
+                new FeeTransaction { Reason = reason }.Record(FeeTransaction.FeeAdjusted, Application.ApplicationKey, ApplicationFeeKey, 1, TotalAmount - oldFee.TotalAmount);
+            }
+            return Result.Success;
         }
     }
 }

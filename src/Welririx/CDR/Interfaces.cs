@@ -75,6 +75,7 @@ namespace Welririx.CDR
         FeeTypeVersion FeeTypeVersion { get; }
         string FeeCode { get; }
         string FeeDescription { get; }
+        FeeGroup FeeGroup { get; }
         FeeStatus FeeStatus { get; set; }
         decimal Quantity { get; set; }
         decimal Value { get; set; }

@@ -80,9 +80,34 @@ namespace Welririx.CDR.TradeLicense
             return total;
         }
 
+        /// <summary>
+        /// The fee types of this one's licence type (if set) whose code, description and group code begin
+        /// with this one's (those set); NoDataFound when none. Keyed by APTRADEFEETYPEKEY, the other
+        /// columns named by the Bind of the fee type grids
+        /// </summary>
         public Result GetFeeTypes(out DataSetPager feeTypes)
         {
-            throw new NotImplementedException();
+            DataTable table = new DataTable("FeeType");
+            table.Columns.Add("APTRADEFEETYPEKEY", typeof(int));
+            table.Columns.Add("FeeType.FeeTypeKey", typeof(int));
+            table.Columns.Add("FeeType.FeeLibraryType.FeeCode", typeof(string));
+            table.Columns.Add("FeeType.FeeLibraryType.FeeDescription", typeof(string));
+            table.Columns.Add("FeeType.FeeLibraryType.FeeGroup", typeof(string));
+            Func<string, string, bool> begins = (text, start) => text.StartsWith((start ?? "").Trim(), StringComparison.OrdinalIgnoreCase);
+            foreach (DataRow row in DataStore.Table("FeeType").Rows)
+            {
+                FeeType type = new FeeType { FeeTypeKey = (int)row["FeeTypeKey"] };
+                type.LoadByKey();
+                if ((LicenseType.LicenseTypeKey <= 1 || type.LicenseType.LicenseTypeKey == LicenseType.LicenseTypeKey)
+                    && begins(type.FeeCode, FeeCode) && begins(type.FeeDescription, FeeDescription) && begins(type.FeeGroup.Code, FeeGroup.Code))
+                {
+                    table.Rows.Add(type.FeeTypeKey, type.FeeTypeKey, type.FeeCode, type.FeeDescription, type.FeeGroup.Code);
+                }
+            }
+            DataSet data = new DataSet();
+            data.Tables.Add(table);
+            feeTypes = new DataSetPager(data);
+            return table.Rows.Count == 0 ? Result.NoDataFound : Result.Success;
         }
     }
 }

@@ -202,14 +202,75 @@ namespace Welririx.CDR.TradeLicense
         #endregion
 
         #region Fees
+        /// <summary>
+        /// Adds a fee to the licence's application. Its type must be one of the licence type's, of the code
+        /// given; the group it was entered under, if any, must exist and be the type's. The total is kept
+        /// within the type's minimum and maximum; a waived fee has the status waived, any other unpaid
+        /// </summary>
         public Result AddFee(IFee fee, string feeCode)
         {
-            throw new NotImplementedException();
+            string groupCode = fee.FeeGroup.Code ?? "";
+            if (groupCode.Length > 0 && !DataStore.Table("FeeGroup").Rows.Cast<DataRow>()
+                .Any(g => string.Equals((string)g["Code"], groupCode, StringComparison.OrdinalIgnoreCase)))
+            {
+                return new Result(this, 2406994, ResultSeverity.Error, "Invalid value for Fee Group");
+            }
+            FeeType type;
+            Result result = FeeTypeOf(fee, out type);
+            if (result.HasFailed || !string.Equals(type.FeeCode, feeCode, StringComparison.OrdinalIgnoreCase))
+            {
+                return new Result(this, 2406995, ResultSeverity.Error, "Invalid fee type");
+            }
+            if (groupCode.Length > 0 && !string.Equals(type.FeeGroup.Code, groupCode, StringComparison.OrdinalIgnoreCase))
+            {
+                return new Result(this, 2406993, ResultSeverity.Error, "Fee Group and Fee Type are not defined for each other");
+            }
+            fee.TotalAmount = type.TotalFor(fee.Value, fee.Quantity);
+            DataRow row = DataStore.NewRow("ApplicationFee");
+            row["ApplicationKey"] = Application.ApplicationKey;
+            row["FeeTypeKey"] = type.FeeTypeKey;
+            row["Quantity"] = fee.Quantity;
+            row["Value"] = fee.Value;
+            row["TotalAmount"] = fee.TotalAmount;
+            row["FeeStatus"] = fee.IsWaived ? "W" : "U";
+            row["IsWaived"] = fee.IsWaived;
+            row["IsHidden"] = fee.IsHiddenInApplication;
+            row["IsLiened"] = fee.IsBillLiened;
+            row["Comments"] = fee.Comments ?? "";
+            row["CreatedDateTime"] = ServerApplication.GetDateNow();
+            fee.ApplicationFeeKey = (int)row["ApplicationFeeKey"];
+            return Result.Success;
         }
 
+        /// <summary>
+        /// The fee's type (a key), if it is one of the licence type's
+        /// </summary>
+        private Result FeeTypeOf(IFee fee, out FeeType type)
+        {
+            type = new FeeType { FeeTypeKey = fee.FeeType };
+            if (type.LoadByKey().IsNoDataFound || type.LicenseType.LicenseTypeKey != LicenseType.LicenseTypeKey)
+            {
+                return new Result(this, 2406995, ResultSeverity.Error, "Invalid fee type");
+            }
+            return Result.Success;
+        }
+
+        /// <summary>
+        /// Fills a fee from its fee type: the type's value and quantity, the total within the type's minimum
+        /// and maximum, the type's limits and whether the fee may be waived
+        /// </summary>
         public Result GetFeeTypeInfo(ref IFee fee)
         {
-            throw new NotImplementedException();
+            FeeType type;
+            Result result = FeeTypeOf(fee, out type);
+            if (result.IsSuccess)
+            {
+                ((Fee)fee).TakeFeeType(type);
+                fee.Value = type.DefaultValue;
+                fee.Quantity = type.DefaultQuantity;
+                fee.TotalAmount = type.TotalFor(fee.Value, fee.Quantity);
+            }
+            return result;
         }
 
         public Result WaiveFees(ArrayList feeKeys, string comment, bool hide)

@@ -355,6 +355,7 @@ namespace Welririx.CDR.TradeLicense
                     result += OnWaivedDropDownSelectionChanged();
                     IFee trFee = NewComponent<IFee>();
                     trFee.CopyFrom(fee, true);
+                    trFee.FeeGroup.Code = strFeeGroup;
                     result = trade.AddFee(trFee, strFeeCode);
                     if (result.HasFailed)
                     {
