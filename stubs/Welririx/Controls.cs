@@ -29,6 +29,8 @@ namespace Welririx.UI.Web.Controls
     public string Bind { get; set; }
     /// <summary>Currency: the value is a decimal when the text reads as one.</summary>
     public TextFormats FormatType { get; set; }
+    /// <summary>With AutoPostBack, a change of the text runs it.</summary>
+    public string Method { get; set; }
     public bool IsReadOnlyValue { get { return ReadOnly; } }
     public object Value
     {
@@ -61,6 +63,8 @@ namespace Welririx.UI.Web.Controls
   public class CheckBox : System.Web.UI.WebControls.CheckBox, IValueControl
   {
     public string Bind { get; set; }
+    /// <summary>With AutoPostBack, a click runs it.</summary>
+    public string Method { get; set; }
     public bool IsReadOnlyValue { get { return !Enabled; } }
     public object Value { get { return Checked; } set { Checked = value is bool ? (bool)value : Convert.ToString(value) == "True"; } }
     public void Post(string posted) { Checked = posted != null; }
