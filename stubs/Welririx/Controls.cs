@@ -152,7 +152,7 @@ namespace Welririx.UI.Web.Controls
     public GridColumn(string id, string header, string bind) { ID = id; Header = header; Bind = bind; }
 
     public string Header { get; set; }
-    public string Bind { get; set; }
+    public string Bind { get; set; } = "";
     public DataType DataType { get; set; }
     public EditBox.TextFormats Format { get; set; }
     public bool HideAlways { get; set; }
@@ -175,6 +175,10 @@ namespace Welririx.UI.Web.Controls
     /// <summary>A component path whose table gives the rows.</summary>
     public string Bind { get; set; }
     public string Method { get; set; }
+    /// <summary>Row commands: the methods of the grid's Add, Edit (given the selected row's key) and Delete buttons.</summary>
+    public string AddRowMethod { get; set; }
+    public string ChangeRowMethod { get; set; }
+    public string DeleteRowMethod { get; set; }
     public bool MultiSelect { get; set; } = true;
     public GridState State { get; set; } = new GridState();
     public List<GridColumn> Columns { get { return State.Columns; } }
@@ -188,6 +192,20 @@ namespace Welririx.UI.Web.Controls
       State = state;
       if (State.KeyBind == null) State.KeyBind = KeyBind;
       if (State.Columns.Count == 0) State.Columns.AddRange(Controls.OfType<GridColumn>());
+    }
+
+    /// <summary>The row command posted, with its arguments; Delete puts the selected row's key in DeletedKeys.</summary>
+    public string PostedRowMethod(System.Collections.Specialized.NameValueCollection form, out object[] args)
+    {
+      object key = State.SelectedKey;
+      args = new object[0];
+      if (form[UniqueID + "$add"] != null) return AddRowMethod;
+      if (key == null) return null;
+      if (form[UniqueID + "$change"] != null) { args = new[] { key }; return ChangeRowMethod; }
+      if (form[UniqueID + "$delete"] == null) return null;
+      State.DeletedKeys.Clear();
+      State.DeletedKeys.Add(key);
+      return DeleteRowMethod;
     }
 
     /// <summary>Takes the selection and the edited cells posted for the grid.</summary>
@@ -256,6 +274,9 @@ namespace Welririx.UI.Web.Controls
         }
         writer.RenderEndTag();
       }
+      var commands = new[] { new[] { "add", "Add", AddRowMethod }, new[] { "change", "Edit", ChangeRowMethod }, new[] { "delete", "Delete", DeleteRowMethod } }
+        .Where(c => c[2] != null).Select(c => string.Format("<input type=\"submit\" name=\"{0}${1}\" value=\"{2}\" />", UniqueID, c[0], c[1]));
+      if (commands.Any()) writer.Write("<tr><td colspan=\"{0}\">{1}</td></tr>", shown.Count + 1, string.Join(" ", commands));
     }
   }
 

@@ -101,7 +101,10 @@ namespace Welririx.UI.Web.Controls
       ShowContainers();
     }
 
-    /// <summary>Loads the user controls and child applets the applet put into the page's containers.</summary>
+    /// <summary>
+    /// Loads the user controls and child applets the applet put into the page's containers; the values of
+    /// the controls a container showed before go when it shows something else.
+    /// </summary>
     public void ShowContainers()
     {
       foreach (UserControlContainer container in All(this).OfType<UserControlContainer>().ToList())
@@ -117,6 +120,10 @@ namespace Welririx.UI.Web.Controls
           container.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(child.Applet.ViewText ?? "")));
         else if (url != null)
           container.Controls.Add(LoadControl(url));
+        var before = Applet.VContext.Session["Shown:" + container.ID] as Tuple<string, string[]>;
+        if (before != null && before.Item1 != shown)
+          foreach (string id in before.Item2) Applet.VContext.ControlValues.Remove(id);
+        Applet.VContext.Session["Shown:" + container.ID] = Tuple.Create(shown, All(container).Select(c => c.ID).Where(id => id != null).ToArray());
       }
     }
 
@@ -177,14 +184,16 @@ namespace Welririx.UI.Web.Controls
       else
       {
         string method = null;
+        object[] args = new object[0];
         foreach (System.Web.UI.Control c in All(this))
         {
           if (c is Button && Request.Form[c.UniqueID] != null) method = ((Button)c).Method;
           else if (c.UniqueID == target) method = (c as TextButton)?.Method ?? (c as Grid)?.Method ?? (c as DropDownBox)?.Method;
+          else if (c is Grid) method = ((Grid)c).PostedRowMethod(Request.Form, out args);
           if (method != null) break;
         }
         applet.VContext.SourceID = target;
-        if (method != null) Host.Run(method);
+        if (method != null) Host.Run(method, args);
       }
       Response.Redirect(Host.IsClosed ? "~/Start.aspx" : Host.Applet.CurrentView);
     }
@@ -215,7 +224,7 @@ namespace Welririx.UI.Web.Controls
     /// <summary>Writes control values and bound component values into the controls, and the messages above the form.</summary>
     private void WriteValues(ChildVisualApplet applet)
     {
-      foreach (IValueControl control in All(this).OfType<IValueControl>())
+      foreach (IValueControl control in All(this).OfType<IValueControl>().ToList())
       {
         if (!string.IsNullOrEmpty(control.Bind)) control.Value = applet.ResolveBind(control.Bind);
         else if (applet.VContext.ControlValues.ContainsKey(control.ID)) control.Value = applet.VContext.ControlValues[control.ID];

@@ -145,6 +145,21 @@ namespace Welririx.Resources
     }
 
     public IEnumerator GetEnumerator() { return m_Accounts.GetEnumerator(); }
+
+    /// <summary>The accounts as a table for the grids, the columns named by their properties.</summary>
+    public DataTable Accounts
+    {
+      get
+      {
+        var table = new DataTable("EscrowAccount");
+        table.Columns.Add("AccountNumber", typeof(string));
+        table.Columns.Add("AccountBalance", typeof(decimal));
+        table.Columns.Add("MinimumAccountBalanceValue", typeof(decimal));
+        table.Columns.Add("AvailableBalance", typeof(decimal));
+        foreach (IEscrowAccount a in m_Accounts) table.Rows.Add(a.AccountNumber, a.AccountBalance, a.MinimumAccountBalanceValue, a.AvailableBalance);
+        return table;
+      }
+    }
   }
 
   /// <summary>
