@@ -76,7 +76,7 @@ namespace Welririx.CDR
                 .Where(r => (int)r["ApplicationKey"] == ApplicationKey && statuses.Contains((string)r["Status"]));
         }
 
-        private static string FeeClassOf(DataRow fee)
+        internal static string FeeClassOf(DataRow fee)
         {
             DataRow type = DataStore.Find("FeeType", (int)fee["FeeTypeKey"]);
             return type == null ? "" : (string)type["FeeClass"];
@@ -189,9 +189,13 @@ namespace Welririx.CDR
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The at-cost fees that still owe something
+        /// </summary>
         public Result GetUnpaidAtCostFees(ref DataSet fees, CDRProductFamily family)
         {
-            throw new NotImplementedException();
+            fees = DataSetOf(FeeTable(FeeRows().Where(f => Fee.Balance(f) > 0m && FeeClassOf(f) == "AtCost")));
+            return Result.Success;
         }
 
         public Result GetPaidFees(out DataSet fees, CDRProductFamily family)

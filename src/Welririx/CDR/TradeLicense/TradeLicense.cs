@@ -152,14 +152,134 @@ namespace Welririx.CDR.TradeLicense
         #endregion
 
         #region Payments
+        /// <summary>
+        /// Records the payments, awaiting confirmation, and pays what the selected fees owe: out of the
+        /// selected negative (discount) fees first, then the overpayment credit, then the payments in turn.
+        /// What the payments bring beyond that stays as overpayment credit; escrow payments draw on their accounts.
+        /// </summary>
         public Result ApplyRegularPayments(IContact payee, ILicenseContact applicant, ComponentList payments, ComponentList fees, ISupervisorApproval approval)
         {
-            throw new NotImplementedException();
+            Result result = Result.Success;
+            int payerKey = payee.ContactKey;
+            if (applicant.ApplicantKey > 1)
+            {
+                result += applicant.LoadByKey();
+                payerKey = applicant.Contact.ContactKey;
+            }
+            var selected = SelectedFeeRows(fees);
+            var funds = selected.Where(f => Fee.Balance(f) < 0m).Select(f => new Fund { Discount = f, Left = -Fee.Balance(f) }).ToList();
+            funds.Add(new Fund { Left = Application.TotalOverpayments });
+            foreach (IFeePayment payment in payments.ToList().OfType<IFeePayment>())
+            {
+                result += RecordPayment(payment, payerKey);
+                funds.Add(new Fund { PaymentKey = payment.PaymentKey, Left = payment.PaymentAmount });
+            }
+            if (!result.IsSuccess)
+            {
+                return result;
+            }
+            foreach (DataRow fee in selected.Where(f => Fee.Balance(f) > 0m))
+            {
+                int feeKey = (int)fee["ApplicationFeeKey"];
+                foreach (Fund fund in funds)
+                {
+                    decimal amount = Math.Min(Fee.Balance(fee), fund.Left);
+                    if (amount <= 0m)
+                    {
+                        continue;
+                    }
+                    Fee.Apply(fund.PaymentKey, feeKey, amount);
+                    fund.Left -= amount;
+                    if (fund.Discount != null)
+                    {
+                        Fee.Apply(1, (int)fund.Discount["ApplicationFeeKey"], -amount);
+                    }
+                    else if (fund.PaymentKey <= 1)
+                    {
+                        new FeeTransaction().Record(FeeTransaction.CreditApplied, Application.ApplicationKey, feeKey, 1, -amount);
+                    }
+                }
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Money to pay fees with: a payment, a discount fee, or (neither) the overpayment credit
+        /// </summary>
+        private class Fund
+        {
+            public int PaymentKey = 1;
+            public DataRow Discount;
+            public decimal Left;
+        }
+
+        /// <summary>
+        /// The rows of the licence's fees in the list
+        /// </summary>
+        private System.Collections.Generic.List<DataRow> SelectedFeeRows(ComponentList fees)
+        {
+            return fees.ToList().OfType<IFee>().Select(f => DataStore.Find("ApplicationFee", f.ApplicationFeeKey))
+                .Where(f => f != null && (int)f["ApplicationKey"] == Application.ApplicationKey).ToList();
+        }
+
+        /// <summary>
+        /// Records a payment awaiting confirmation and gives it its key; an escrow payment draws on its account
+        /// </summary>
+        private Result RecordPayment(IFeePayment payment, int payerKey)
+        {
+            if (payment.PaymentMethod == ApplicationPaymentMethod.Escrow)
+            {
+                DataRow account = DataStore.Table("EscrowAccount").Rows.Cast<DataRow>()
+                    .FirstOrDefault(r => (string)r["AccountNumber"] == payment.EscrowAccount.AccountNumber);
+                if (account == null)
+                {
+                    return new Result(this, 2291501, ResultSeverity.Error, "The escrow account of the payment was not found.");
+                }
+                account["AccountBalance"] = (decimal)account["AccountBalance"] - payment.PaymentAmount;
+            }
+            DataRow row = DataStore.NewRow("FeePayment");
+            row["ApplicationKey"] = Application.ApplicationKey;
+            row["PaymentMethod"] = payment.PaymentMethod.ToString();
+            row["PaymentAmount"] = payment.PaymentAmount;
+            row["AmountConfirmed"] = 0m;
+            row["PaymentDateTime"] = payment.PaymentDateTime.Year > 1 ? payment.PaymentDateTime : ServerApplication.GetDateNow();
+            row["Status"] = FeePayment.Awaiting;
+            row["PayerContactKey"] = payerKey;
+            row["CheckNumber"] = payment.CheckNumber;
+            row["CheckIssuingBank"] = payment.CheckIssuingBank;
+            row["CheckAccountholderName"] = payment.CheckAccountholderName;
+            row["CheckwriterID"] = payment.CheckwriterID;
+            row["CardType"] = payment.CardType;
+            row["CardNumber"] = payment.CardNumber;
+            row["CardBank"] = payment.CardBank;
+            row["CardholderName"] = payment.CardholderName;
+            row["CardAuthorization"] = payment.CardAuthorization;
+            row["CardExpirationDate"] = payment.CardExpirationDate;
+            row["EscrowAccountNumber"] = payment.EscrowAccount.AccountNumber;
+            row["TakenByKey"] = payment.TakenBy.EmployeeKey;
+            payment.PaymentKey = (int)row["PaymentKey"];
+            return Result.Success;
+        }
+
+        /// <summary>
+        /// Pays the selected at-cost fees out of what the deposit fees hold, as far as it goes
+        /// </summary>
         public Result PaySelectedAtCostFees(IContact payee, ILicenseContact applicant, ComponentList fees)
         {
-            throw new NotImplementedException();
+            var deposits = ((Application)Application).FeeRows().Where(f => CDR.Application.FeeClassOf(f) == "Deposit").ToList();
+            foreach (DataRow fee in SelectedFeeRows(fees))
+            {
+                foreach (DataRow deposit in deposits)
+                {
+                    decimal amount = Math.Min(Fee.Balance(fee), Fee.DepositBalance(deposit));
+                    if (amount > 0m)
+                    {
+                        Fee.Apply(1, (int)fee["ApplicationFeeKey"], amount);
+                        new FeeTransaction().Record(FeeTransaction.DepositApplied, Application.ApplicationKey, (int)deposit["ApplicationFeeKey"], 1, -amount);
+                    }
+                }
+            }
+            return Result.Success;
         }
 
         public Result ConfirmPayment(IFeePayment payment)

@@ -1081,7 +1081,7 @@ namespace Welririx.CDR.TradeLicense
                         temp.CopyFrom(newFeePayment);
 
                         temp.TakenBy = this.CurrentUser.Employee;
-                        if (temp.PaymentKey < 1)
+                        if (temp.PaymentKey <= 1)
                         {
                             temp.PaymentKey = (int)GetStateValue(m_PaymentKey) + 1;
                         }
@@ -1282,6 +1282,11 @@ namespace Welririx.CDR.TradeLicense
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        SetValidationMessage("ebUserName", "Supervisor user name is required");
+                        bValid = false;
                     }
 
                     if (result.IsSuccess)

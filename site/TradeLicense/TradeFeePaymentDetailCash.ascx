@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="System.Web.UI.UserControl" %>
+<p>Cash payment.</p>
