@@ -101,7 +101,10 @@ namespace Welririx.UI.Web.Controls
       ShowContainers();
     }
 
-    /// <summary>Loads the user controls and child applets the applet put into the page's containers.</summary>
+    /// <summary>
+    /// Loads the user controls and child applets the applet put into the page's containers; the values of
+    /// the controls a container showed before go when it shows something else.
+    /// </summary>
     public void ShowContainers()
     {
       foreach (UserControlContainer container in All(this).OfType<UserControlContainer>().ToList())
@@ -118,6 +121,10 @@ namespace Welririx.UI.Web.Controls
         else if (url != null)
           container.Controls.Add(LoadControl(url));
         NoteValues();
+        var before = Applet.VContext.Session["Shown:" + container.ID] as Tuple<string, string[]>;
+        if (before != null && before.Item1 != shown)
+          foreach (string id in before.Item2) Applet.VContext.ControlValues.Remove(id);
+        Applet.VContext.Session["Shown:" + container.ID] = Tuple.Create(shown, All(container).Select(c => c.ID).Where(id => id != null).ToArray());
       }
     }
 
@@ -199,15 +206,17 @@ namespace Welririx.UI.Web.Controls
       else
       {
         string method = null;
+        object[] args = new object[0];
         foreach (System.Web.UI.Control c in All(this))
         {
           if (c is Button && Request.Form[c.UniqueID] != null) method = ((Button)c).Method;
           else if (c.UniqueID == target) method = (c as TextButton)?.Method ?? (c as Grid)?.Method ?? (c as DropDownBox)?.Method
             ?? (c as EditBox)?.Method ?? (c as CheckBox)?.Method;
+          else if (c is Grid) method = ((Grid)c).PostedRowMethod(Request.Form, out args);
           if (method != null) break;
         }
         applet.VContext.SourceID = target;
-        if (method != null) Host.Run(method);
+        if (method != null) Host.Run(method, args);
       }
       Response.Redirect(Host.IsClosed ? "~/Start.aspx" : Host.Applet.CurrentView);
     }
