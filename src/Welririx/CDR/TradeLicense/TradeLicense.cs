@@ -340,9 +340,12 @@ namespace Welririx.CDR.TradeLicense
             return Result.Success;
         }
 
+        /// <summary>
+        /// Billing payments belong to the Billing module, which only runs under the CDR Billing licence
+        /// </summary>
         public Result ReversePaymentBilling(Welririx.Billing.IPayment payment)
         {
-            throw new NotImplementedException();
+            return new Result(this, 2291004, ResultSeverity.Error, "Reversing a billing payment requires the CDR Billing licence.");
         }
         #endregion
 
