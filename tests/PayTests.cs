@@ -152,9 +152,11 @@ namespace TradeLicense.Tests
             Confirm();
             Assert.EndsWith("TradeFeeSupervisor.aspx", Applet.CurrentView);
 
+            Applet.RequiredControls.Add("ebUserName");
             Host.Run("OnApproval");
-            Assert.Equal("Supervisor user name is required", Applet.ValidationMessages["ebUserName"]);
+            Assert.Equal("A value is required", Applet.ValidationMessages["ebUserName"]);
             ((Welririx.CDR.TradeLicense.SupervisorApproval)Applet.ResolveBind("SupervisorApproval")).Supervisor.UserName = "super";
+            Controls["ebUserName"] = "super";
             Controls["ebPassword"] = "secret";
             Host.Run("OnApproval");
 

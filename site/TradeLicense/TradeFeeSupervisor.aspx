@@ -6,7 +6,7 @@
     <wx:GridColumn ID="gcAccountBalance" Header="Balance" Bind="AccountBalance" runat="server" />
     <wx:GridColumn ID="gcAvailableBalance" Header="Available" Bind="AvailableBalance" runat="server" />
   </wx:Grid>
-  Supervisor <wx:EditBox ID="ebUserName" Bind="SupervisorApproval.Supervisor.UserName" runat="server" />
+  Supervisor <wx:EditBox ID="ebUserName" Bind="SupervisorApproval.Supervisor.UserName" Required="true" runat="server" />
   Password <wx:EditBox ID="ebPassword" TextMode="Password" runat="server" />
 </wx:GroupBox>
 <wx:NavigationBar ID="nbFeeSupervisor" runat="server">

@@ -331,7 +331,21 @@ namespace Welririx.UI.Web
     #endregion
 
     #region Controls
-    public bool ValidatePageControls() { return true; }
+    /// <summary>The controls the page requires a value for (its metadata; without a page, the caller's).</summary>
+    public HashSet<string> RequiredControls { get; } = new HashSet<string>();
+
+    /// <summary>Validates the page: each required control has a value.</summary>
+    public bool ValidatePageControls()
+    {
+      bool valid = true;
+      foreach (string id in RequiredControls)
+        if (string.IsNullOrWhiteSpace(Convert.ToString(GetControlValue(id))))
+        {
+          SetValidationMessage(id, "A value is required");
+          valid = false;
+        }
+      return valid;
+    }
 
     public object GetControlValue(string id) { return VContext.ControlValues[id]; }
 

@@ -27,6 +27,8 @@ namespace Welririx.UI.Web.Controls
   {
     public enum TextFormats { Default, Language, Nonlocalized, Currency }
     public string Bind { get; set; }
+    /// <summary>The page requires a value (ValidatePageControls).</summary>
+    public bool Required { get; set; }
     /// <summary>Currency: the value is a decimal when the text reads as one.</summary>
     public TextFormats FormatType { get; set; }
     /// <summary>With AutoPostBack, a change of the text runs it.</summary>

@@ -187,6 +187,8 @@ namespace Welririx.UI.Web.Controls
     /// <summary>Reads the posted values back, pushes bound ones into the components and runs the handler.</summary>
     private void PostBack(ChildVisualApplet applet)
     {
+      applet.RequiredControls.Clear();
+      applet.RequiredControls.UnionWith(All(this).OfType<EditBox>().Where(c => c.Required).Select(c => c.ID));
       foreach (IValueControl control in All(this).OfType<IValueControl>())
       {
         var web = (System.Web.UI.Control)control;

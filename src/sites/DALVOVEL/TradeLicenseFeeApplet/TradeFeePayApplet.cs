@@ -1283,11 +1283,6 @@ namespace Welririx.CDR.TradeLicense
                             }
                         }
                     }
-                    else
-                    {
-                        SetValidationMessage("ebUserName", "Supervisor user name is required");
-                        bValid = false;
-                    }
 
                     if (result.IsSuccess)
                     {
