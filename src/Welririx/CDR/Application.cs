@@ -93,6 +93,15 @@ namespace Welririx.CDR
         }
 
         /// <summary>
+        /// The application's fee of this key; null if there is none or it is another application's
+        /// </summary>
+        public DataRow FeeRow(int feeKey)
+        {
+            DataRow fee = DataStore.Find("ApplicationFee", feeKey);
+            return fee != null && (int)fee["ApplicationKey"] == ApplicationKey ? fee : null;
+        }
+
+        /// <summary>
         /// The application's payments whose status is one of those given
         /// </summary>
         public IEnumerable<DataRow> PaymentRows(params string[] statuses)
@@ -179,8 +188,8 @@ namespace Welririx.CDR
             decimal owed = 0m;
             for (int i = 0; i < feeKeys.Length; i++)
             {
-                DataRow fee = DataStore.Find("ApplicationFee", feeKeys[i]);
-                if (fee != null && (int)fee["ApplicationKey"] == ApplicationKey)
+                DataRow fee = FeeRow(feeKeys[i]);
+                if (fee != null)
                 {
                     balances[i] = -Fee.Balance(fee);
                     owed += Fee.Balance(fee);
@@ -280,8 +289,8 @@ namespace Welririx.CDR
         {
             foreach (int feeKey in feeKeys)
             {
-                DataRow fee = DataStore.Find("ApplicationFee", feeKey);
-                if (fee == null || (int)fee["ApplicationKey"] != ApplicationKey || FeeClassOf(fee) != "Deposit")
+                DataRow fee = FeeRow(feeKey);
+                if (fee == null || FeeClassOf(fee) != "Deposit")
                 {
                     continue;
                 }

@@ -218,8 +218,7 @@ namespace Welririx.CDR.TradeLicense
         /// </summary>
         private System.Collections.Generic.List<DataRow> SelectedFeeRows(ComponentList fees)
         {
-            return fees.ToList().OfType<IFee>().Select(f => DataStore.Find("ApplicationFee", f.ApplicationFeeKey))
-                .Where(f => f != null && (int)f["ApplicationKey"] == Application.ApplicationKey).ToList();
+            return fees.ToList().OfType<IFee>().Select(f => ((Application)Application).FeeRow(f.ApplicationFeeKey)).Where(f => f != null).ToList();
         }
 
         /// <summary>
@@ -428,8 +427,8 @@ namespace Welririx.CDR.TradeLicense
         {
             foreach (int feeKey in feeKeys)
             {
-                DataRow fee = DataStore.Find("ApplicationFee", feeKey);
-                if (fee == null || (int)fee["ApplicationKey"] != Application.ApplicationKey)
+                DataRow fee = ((Application)Application).FeeRow(feeKey);
+                if (fee == null)
                 {
                     continue;
                 }
@@ -451,8 +450,8 @@ namespace Welririx.CDR.TradeLicense
         {
             foreach (int feeKey in feeKeys)
             {
-                DataRow fee = DataStore.Find("ApplicationFee", feeKey);
-                if (fee == null || (int)fee["ApplicationKey"] != Application.ApplicationKey)
+                DataRow fee = ((Application)Application).FeeRow(feeKey);
+                if (fee == null)
                 {
                     continue;
                 }
@@ -493,12 +492,12 @@ namespace Welririx.CDR.TradeLicense
         {
             foreach (IFee fee in fees)
             {
-                DataRow row = DataStore.Find("ApplicationFee", fee.ApplicationFeeKey);
+                DataRow row = ((Application)Application).FeeRow(fee.ApplicationFeeKey);
                 if (fee.RefundDepositAmount <= 0m)
                 {
                     return new Result(this, 2290993, ResultSeverity.Error, "The refund amount must be greater than zero.");
                 }
-                if (row == null || (int)row["ApplicationKey"] != Application.ApplicationKey || fee.RefundDepositAmount > Fee.DepositBalance(row))
+                if (row == null || fee.RefundDepositAmount > Fee.DepositBalance(row))
                 {
                     return new Result(this, 2290994, ResultSeverity.Error, "The refund amount is more than the deposit holds.");
                 }
