@@ -60,6 +60,16 @@ namespace Welririx.UI.Web.Controls
     public bool IsReadOnlyValue { get { return true; } }
     public object Value { get { return Text; } set { Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); } }
     public void Post(string posted) { }
+
+    /// <summary>Currency: the text reads as an amount, shown with DecimalPlaces decimals.</summary>
+    protected override void RenderContents(System.Web.UI.HtmlTextWriter writer)
+    {
+      decimal amount;
+      if (FormatType == EditBox.TextFormats.Currency && decimal.TryParse(Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out amount))
+        writer.WriteEncodedText(amount.ToString("N" + DecimalPlaces, System.Globalization.CultureInfo.InvariantCulture));
+      else
+        base.RenderContents(writer);
+    }
   }
 
   public class CheckBox : System.Web.UI.WebControls.CheckBox, IValueControl

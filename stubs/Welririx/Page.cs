@@ -119,7 +119,11 @@ namespace Welririx.UI.Web.Controls
         if (child != null)
           container.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(child.Applet.ViewText ?? "")));
         else if (url != null)
-          container.Controls.Add(LoadControl(url));
+        {
+          System.Web.UI.Control view = LoadControl(url);
+          view.ID = container.ID + "View"; // one name for its fields on every request, whatever the container showed before
+          container.Controls.Add(view);
+        }
         NoteValues();
         var before = Applet.VContext.Session["Shown:" + container.ID] as Tuple<string, string[]>;
         if (before != null && before.Item1 != shown)
@@ -203,8 +207,9 @@ namespace Welririx.UI.Web.Controls
 
       string target = Request.Form["__EVENTTARGET"];
       string answer = Request.Form["__msgbox"];
+      Result res = Result.Success;
       if (answer != null)
-        Host.Answer((CmdShowMessageBox.MessageBoxButton)Enum.Parse(typeof(CmdShowMessageBox.MessageBoxButton), answer));
+        res = Host.Answer((CmdShowMessageBox.MessageBoxButton)Enum.Parse(typeof(CmdShowMessageBox.MessageBoxButton), answer));
       else
       {
         string method = null;
@@ -218,8 +223,9 @@ namespace Welririx.UI.Web.Controls
           if (method != null) break;
         }
         applet.VContext.SourceID = target;
-        if (method != null) Host.Run(method, args);
+        if (method != null) res = Host.Run(method, args);
       }
+      if (res.HasFailed && !Host.IsClosed && !Host.Applet.Messages.Contains(res.Message)) Host.Applet.Messages.Add(res.Message);
       Response.Redirect(Host.IsClosed ? "~/Start.aspx" : Host.Applet.CurrentView);
     }
 
