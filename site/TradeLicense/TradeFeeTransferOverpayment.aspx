@@ -6,7 +6,7 @@
   Status <wx:EditBox ID="ebApplTypeDesc" Bind="TradeLicense.TradeStatus.Code" ReadOnly="true" runat="server" />
   <br />Overpayment <wx:EditBox ID="ebOverpaymentAmt" Bind="TradeLicense.Application.TotalOverpayments" ReadOnly="true" runat="server" />
   <br />Transfer to license <wx:EditBox ID="ebTransferTo" Bind="TransTo.LicenseNumber" runat="server" />
-  <wx:TextButton ID="tbTransferTo" Text="Choose..." Method="TradeLicensesPopup" runat="server" />
+  <wx:TextButton ID="tbTransferTo" Text="Choose..." Method="TradeLicensesPopup" SourceControl="ebTransferTo" runat="server" />
   <br />Amount <wx:EditBox ID="ebTransferAmt" Bind="FeeTransaction.Amount" runat="server" />
   <br />Reason <wx:EditBox ID="ebAdjReason" Bind="FeeTransaction.Reason" runat="server" />
   Authorization <wx:EditBox ID="ebAuth" Bind="FeeTransaction.Authorization" runat="server" />

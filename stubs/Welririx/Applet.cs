@@ -368,9 +368,13 @@ namespace Welririx.UI.Web
 
     public T GetControlValueContaining<T>(string id) { return ConvertValue<T>(GetControlValueContaining(id)); }
 
+    /// <summary>The controls the applet wrote a value on since the page last showed them: it wins over a bound value.</summary>
+    public HashSet<string> SetControls { get; } = new HashSet<string>();
+
     public Result SetControlValue(string id, object value)
     {
       VContext.ControlValues[id] = value;
+      SetControls.Add(id);
       return Result.Success;
     }
 

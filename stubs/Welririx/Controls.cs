@@ -97,6 +97,8 @@ namespace Welririx.UI.Web.Controls
   public class TextButton : System.Web.UI.WebControls.LinkButton
   {
     public string Method { get; set; }
+    /// <summary>The box the button looks up a value for: the handler sees the box as the source (VContext.SourceID).</summary>
+    public string SourceControl { get; set; }
   }
 
   public class DropDownItem : System.Web.UI.Control

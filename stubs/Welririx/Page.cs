@@ -222,7 +222,7 @@ namespace Welririx.UI.Web.Controls
           else if (c is Grid) method = ((Grid)c).PostedRowMethod(Request.Form, out args);
           if (method != null) break;
         }
-        applet.VContext.SourceID = target;
+        applet.VContext.SourceID = (target == null ? null : FindControl(target) as TextButton)?.SourceControl ?? target;
         if (method != null) res = Host.Run(method, args);
       }
       if (res.HasFailed && !Host.IsClosed && !Host.Applet.Messages.Contains(res.Message)) Host.Applet.Messages.Add(res.Message);
@@ -258,8 +258,9 @@ namespace Welririx.UI.Web.Controls
       foreach (IValueControl control in All(this).OfType<IValueControl>().ToList())
       {
         object noted;
-        if (!string.IsNullOrEmpty(control.Bind)) control.Value = applet.ResolveBind(control.Bind);
-        else if (applet.VContext.ControlValues.ContainsKey(control.ID) && m_Noted.TryGetValue(control, out noted) && Equals(noted, control.Value)) control.Value = applet.VContext.ControlValues[control.ID];
+        bool set = applet.SetControls.Contains(control.ID);
+        if (!string.IsNullOrEmpty(control.Bind) && !set) control.Value = applet.ResolveBind(control.Bind);
+        else if (applet.VContext.ControlValues.ContainsKey(control.ID) && (set || m_Noted.TryGetValue(control, out noted) && Equals(noted, control.Value))) control.Value = applet.VContext.ControlValues[control.ID];
         applet.VContext.ControlValues[control.ID] = control.Value;
         string message;
         if (applet.ValidationMessages.TryGetValue(control.ID, out message))
@@ -273,6 +274,7 @@ namespace Welririx.UI.Web.Controls
       foreach (System.Web.UI.WebControls.WebControl control in All(this).OfType<System.Web.UI.WebControls.WebControl>())
         if (control.ID != null && applet.DisabledControls.Contains(control.ID)) control.Enabled = false;
       applet.ValidationMessages.Clear();
+      applet.SetControls.Clear();
 
       var html = new StringBuilder();
       if (!string.IsNullOrEmpty(HeaderTitle)) html.Append("<h1>").Append(HttpUtility.HtmlEncode(HeaderTitle)).Append("</h1>");
