@@ -48,8 +48,8 @@ namespace TradeLicense.Tests
 
             Assert.True(Host.IsClosed);
             Assert.Equal(new object[] { 2, 3, 120m, "U", "Second room" },
-                new[] { "ApplicationKey", "FeeTypeKey", "TotalAmount", "FeeStatus", "Comments" }.Select(c => Row(11)[c]).ToArray());
-            Assert.Equal(120m, Owed(11));
+                new[] { "ApplicationKey", "FeeTypeKey", "TotalAmount", "FeeStatus", "Comments" }.Select(c => Row(12)[c]).ToArray());
+            Assert.Equal(120m, Owed(12));
         }
 
         [Fact]
@@ -89,7 +89,7 @@ namespace TradeLicense.Tests
 
             Assert.Equal(message, Applet.ValidationMessages[control]);
             Assert.False(Host.IsClosed);
-            Assert.Null(Row(11));
+            Assert.Null(Row(12));
         }
 
         [Fact]
@@ -103,7 +103,7 @@ namespace TradeLicense.Tests
             Controls["hcComments"] = new string('x', 301);
             Host.Run("OnSaveAndClose");
             Assert.Contains("Comments exceed max length of 300", Applet.Messages);
-            Assert.Null(Row(11));
+            Assert.Null(Row(12));
         }
 
         [Theory]
@@ -117,7 +117,7 @@ namespace TradeLicense.Tests
             Host.Run("OnQtyChange");
             Host.Run("OnSaveAndClose");
 
-            Assert.Equal(total, Row(11)["TotalAmount"]);
+            Assert.Equal(total, Row(12)["TotalAmount"]);
         }
 
         [Theory]
@@ -136,8 +136,8 @@ namespace TradeLicense.Tests
             Host.Run("OnSaveAndClose");
 
             Assert.Equal(new object[] { waivedAndHidden, waivedAndHidden, waivedAndHidden ? "W" : "U" },
-                new[] { Row(11)["IsWaived"], Row(11)["IsHidden"], Row(11)["FeeStatus"] });
-            Assert.Equal(waivedAndHidden ? 0m : 150m, Owed(11));
+                new[] { Row(12)["IsWaived"], Row(12)["IsHidden"], Row(12)["FeeStatus"] });
+            Assert.Equal(waivedAndHidden ? 0m : 150m, Owed(12));
         }
 
         [Fact]

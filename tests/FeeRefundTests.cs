@@ -39,6 +39,17 @@ namespace TradeLicense.Tests
             Controls["ebPassword"] = password;
         }
 
+        /// <summary>Pays what TL-1002's fee 9 still owes (20) with the seed's discount fee 11.</summary>
+        private static void PayFee9WithTheDiscount()
+        {
+            var licence = new Welririx.CDR.TradeLicense.TradeLicense { TradeLicenseKey = 3 };
+            licence.LoadByKey();
+            var fees = new ComponentList();
+            fees.Add(new Fee { ApplicationFeeKey = 9 }, "9");
+            fees.Add(new Fee { ApplicationFeeKey = 11 }, "11");
+            licence.ApplyRegularPayments(licence.Licensee, new Welririx.CDR.TradeLicense.LicenseContact(), new ComponentList(), fees, null);
+        }
+
         private static DataRow[] Refunds(int feeKey)
         {
             return DataStore.Table("RefundTransaction").Rows.Cast<DataRow>().Where(r => (int)r["ApplicationFeeKey"] == feeKey).ToArray();
@@ -123,10 +134,11 @@ namespace TradeLicense.Tests
         }
 
         [Theory]
-        [InlineData(true, 80, 20)]    // paid 100, 20 still owed: 80 available
-        [InlineData(false, 0, 100)]
+        [InlineData(true, 80, 40)]    // paid 100 and a discount of 20: 80 available
+        [InlineData(false, 0, 120)]
         public void WhenLessIsAvailableTheConfirmationDecides(bool ok, decimal refunded, decimal paid)
         {
+            PayFee9WithTheDiscount();
             ToSupervisor(3, 9, 100m);
             SignSupervisor("super", "secret");
             Host.Run("OnFeeRefund");
@@ -143,15 +155,28 @@ namespace TradeLicense.Tests
         [Fact]
         public void NothingIsRefundedWhenNothingIsAvailable()
         {
-            ToSupervisor(2, 3, 30m);  // paid 30, 40 still owed
+            PayFee9WithTheDiscount();
+            ToSupervisor(3, 9, 20m);  // the discount's 20 is all that is asked
             SignSupervisor("super", "secret");
             Host.Run("OnFeeRefund");
-            Assert.Equal(-10m, Applet.GetStateValue("AvailRefundAmt"));
+            Assert.Equal(0m, Applet.GetStateValue("AvailRefundAmt"));
 
             Assert.False(Host.Run("OnFeeRefundConfirmOK").IsSuccess);
 
-            Assert.Empty(Refunds(3));
-            Assert.Equal(30m, Fee.AmountPaid(3));
+            Assert.Empty(Refunds(9));
+            Assert.Equal(120m, Fee.AmountPaid(9));
+        }
+
+        [Fact]
+        public void APartPaidFeeWithNoDiscountIsRefundedAllThatIsAsked()
+        {
+            ToSupervisor(2, 3, 30m);  // paid 30 of 70
+            SignSupervisor("super", "secret");
+            Host.Run("OnFeeRefund");
+
+            Assert.True(Host.IsClosed);
+            Assert.Equal(30m, Assert.Single(Refunds(3))["RefundAmount"]);
+            Assert.Equal(0m, Fee.AmountPaid(3));
         }
     }
 }

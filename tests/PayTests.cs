@@ -204,6 +204,22 @@ namespace TradeLicense.Tests
         }
 
         [Fact]
+        public void ADiscountFeeInThePayGridPaysPartOfTheFeesSelected()
+        {
+            Open(3);
+            Assert.Equal(new object[] { 8, 9, 11 }, Keys(Grid("gFeePayGrid")));
+            Select(Grid("gFeePayGrid"), 8, 11);
+            Host.Run("OnFeeSelect");
+            Assert.Equal("130.0", Controls["ebAmountOwed"]);
+            AddPayment(ApplicationPaymentMethod.Cash, 130m);
+            Confirm();
+
+            Assert.True(Host.IsClosed);
+            Assert.Equal(0m, Owed(8));
+            Assert.Equal(0m, Owed(11));  // the discount is used up
+        }
+
+        [Fact]
         public void SelectedDiscountFeesPayTheOthersFirst()
         {
             DataRow discount = DataStore.NewRow("ApplicationFee");

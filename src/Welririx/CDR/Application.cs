@@ -180,7 +180,7 @@ namespace Welririx.CDR
         }
 
         /// <summary>
-        /// For each fee key given at an index, minus what that fee still owes at the same index; with
+        /// For each fee key given at an index, minus what discount fees applied to that fee at the same index; with
         /// IncludePartial, what the fees given still owe together, part payments included, at index 4
         /// </summary>
         public Result GetAllBalances(decimal[] balances, APFeeBalanceFlags flags, int[] feeKeys, CDRProductFamily family)
@@ -191,7 +191,9 @@ namespace Welririx.CDR
                 DataRow fee = FeeRow(feeKeys[i]);
                 if (fee != null)
                 {
-                    balances[i] = -Fee.Balance(fee);
+                    balances[i] = DataStore.Table("FeeTransaction").Rows.Cast<DataRow>()
+                        .Where(r => (int)r["ApplicationFeeKey"] == (int)fee["ApplicationFeeKey"] && (string)r["TransactionType"] == FeeTransaction.DiscountApplied)
+                        .Sum(r => (decimal)r["Amount"]);
                     owed += Fee.Balance(fee);
                 }
             }
@@ -208,11 +210,11 @@ namespace Welririx.CDR
         }
 
         /// <summary>
-        /// The fees that still owe something; hidden and at-cost fees only when asked for
+        /// The fees that still owe something and the discount fees not used up; hidden and at-cost fees only when asked for
         /// </summary>
         public Result GetUnpaidFees(out DataSet fees, CDRProductFamily family, bool includeHidden, bool includeAtCost)
         {
-            fees = DataSetOf(FeeTable(FeeRows().Where(f => Fee.Balance(f) > 0m
+            fees = DataSetOf(FeeTable(FeeRows().Where(f => Fee.Balance(f) != 0m
                 && (includeHidden || !(bool)f["IsHidden"])
                 && (includeAtCost || FeeClassOf(f) != "AtCost"))));
             return Result.Success;

@@ -7,7 +7,7 @@ namespace Welririx.CDR
 {
     /// <summary>
     /// A money movement on an application outside the payments (table FeeTransaction): reversals,
-    /// overpayment credit applied, refunded or transferred, deposits applied, cleared or refunded.
+    /// overpayment credit applied, refunded or transferred, deposits applied, cleared or refunded, discounts applied.
     /// Its reason, authorisation, comments and budget number come from the page that asks for it.
     /// </summary>
     [Serializable]
@@ -24,6 +24,7 @@ namespace Welririx.CDR
         public const string DepositRefund = "DepositRefund";
         public const string FeeAdjusted = "FeeAdjusted";
         public const string FeeRefund = "FeeRefund";
+        public const string DiscountApplied = "DiscountApplied";
 
         /// <summary>
         /// The types that move an application's overpayment credit, and those that move a deposit fee's balance

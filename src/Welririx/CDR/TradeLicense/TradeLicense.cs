@@ -193,6 +193,7 @@ namespace Welririx.CDR.TradeLicense
                     if (fund.Discount != null)
                     {
                         Fee.Apply(1, (int)fund.Discount["ApplicationFeeKey"], -amount);
+                        new FeeTransaction().Record(FeeTransaction.DiscountApplied, Application.ApplicationKey, feeKey, 1, -amount);
                     }
                     else if (fund.PaymentKey <= 1)
                     {
