@@ -6,6 +6,6 @@
 </wx:GroupBox>
 <wx:NavigationBar ID="nbFeeRefundDetail" runat="server">
   <wx:Button ID="btnPrevious" Text="Previous" Method="OnFeeRefundPrevious" runat="server" />
-  <wx:Button ID="btnNext" Text="Next" Method="OnFeeRefundDetailNext" Predefined="Next" runat="server" />
+  <wx:Button ID="btnRefund" Text="Refund" Method="OnFeeRefund" runat="server" />
 </wx:NavigationBar>
 </form></body></html>

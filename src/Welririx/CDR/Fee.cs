@@ -118,6 +118,7 @@ namespace Welririx.CDR
             TotalAmount = (decimal)row["TotalAmount"];
             TotalCharged = TotalAmount;
             TotalPaidAmount = AmountPaid(ApplicationFeeKey);
+            TotalPaidAtCost = CDR.Application.FeeClassOf(row) == "AtCost" ? TotalPaidAmount : 0m;
             IsWaived = (bool)row["IsWaived"];
             IsHiddenInApplication = (bool)row["IsHidden"];
             IsBillLiened = (bool)row["IsLiened"];
