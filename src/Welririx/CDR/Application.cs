@@ -191,9 +191,7 @@ namespace Welririx.CDR
                 DataRow fee = FeeRow(feeKeys[i]);
                 if (fee != null)
                 {
-                    balances[i] = DataStore.Table("FeeTransaction").Rows.Cast<DataRow>()
-                        .Where(r => (int)r["ApplicationFeeKey"] == (int)fee["ApplicationFeeKey"] && (string)r["TransactionType"] == FeeTransaction.DiscountApplied)
-                        .Sum(r => (decimal)r["Amount"]);
+                    balances[i] = Fee.TransactionTotal((int)fee["ApplicationFeeKey"], FeeTransaction.DiscountApplied);
                     owed += Fee.Balance(fee);
                 }
             }

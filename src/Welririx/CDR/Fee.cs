@@ -42,8 +42,16 @@ namespace Welririx.CDR
         public static decimal DepositBalance(DataRow fee)
         {
             int feeKey = (int)fee["ApplicationFeeKey"];
-            return AmountPaid(feeKey) + DataStore.Table("FeeTransaction").Rows.Cast<DataRow>()
-                .Where(r => (int)r["ApplicationFeeKey"] == feeKey && FeeTransaction.DepositTypes.Contains((string)r["TransactionType"]))
+            return AmountPaid(feeKey) + TransactionTotal(feeKey, FeeTransaction.DepositTypes);
+        }
+
+        /// <summary>
+        /// What a fee's transactions of the types given add up to
+        /// </summary>
+        public static decimal TransactionTotal(int feeKey, params string[] types)
+        {
+            return DataStore.Table("FeeTransaction").Rows.Cast<DataRow>()
+                .Where(r => (int)r["ApplicationFeeKey"] == feeKey && types.Contains((string)r["TransactionType"]))
                 .Sum(r => (decimal)r["Amount"]);
         }
 
