@@ -137,6 +137,36 @@ namespace TradeLicense.Tests
             Assert.Equal(20m, Credit(2));
         }
 
+        [Fact]
+        public void ARefundApprovedAfterTheCreditWasTransferredAwayIsRefused()
+        {
+            RefundAmountPage("Licensee");
+            Host.Run("OnFeeRefundDetailOverpaymentNext");
+            var license = new Welririx.CDR.TradeLicense.TradeLicense { TradeLicenseKey = 2 };
+            license.LoadByKey();
+            Assert.True(license.TransferOverPayments(new Welririx.CDR.TradeLicense.TradeLicense { TradeLicenseKey = 3 }, new FeeTransaction { Amount = 20m }).IsSuccess);
+
+            Approve("super", "secret");
+
+            Assert.EndsWith("/TradeFeeRefundSupervisor.aspx", Applet.CurrentView);
+            Assert.Equal(0m, Credit(2));
+            Assert.Empty(DataStore.Table("RefundTransaction").Rows);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(20.01)]
+        public void CreditThatIsNotThereIsNotTransferred(double amount)
+        {
+            var license = new Welririx.CDR.TradeLicense.TradeLicense { TradeLicenseKey = 2 };
+            license.LoadByKey();
+
+            Assert.False(license.TransferOverPayments(new Welririx.CDR.TradeLicense.TradeLicense { TradeLicenseKey = 3 }, new FeeTransaction { Amount = (decimal)amount }).IsSuccess);
+
+            Assert.Equal(20m, Credit(2));
+            Assert.Equal(0m, Credit(3));
+        }
+
         [Theory]
         [InlineData("", "", "ebUserName", "Supervisor user name is required")]
         [InlineData("clerk", "clerk", "ebUserName", "This user name does not belong to a supervisor")]

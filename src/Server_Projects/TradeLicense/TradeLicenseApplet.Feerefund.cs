@@ -580,8 +580,11 @@ namespace Welririx.CDR.TradeLicense
 			IFee fee = (IFee) CompList.GetByID(m_Fee);
 			if (fee != null)
 			{
-				GetAvailRefundBalance(out dmAvailRefundBal);
-				if (dmAvailRefundBal < fee.TotalAmount)
+				if (!GetAvailRefundBalance(out dmAvailRefundBal).IsSuccess)
+				{
+					bValid = false;
+				}
+				else if (dmAvailRefundBal < fee.TotalAmount)
 				{
 					AddCurrentPage("TradeFeeRefundConfirmMessage.aspx");
 					OpenModalPopupWindow(this.PagePath + "/TradeFeeRefundConfirmMessage.aspx"
@@ -619,7 +622,7 @@ namespace Welririx.CDR.TradeLicense
 										{
 											feeBase.Clear();
 											feeBase.ApplicationFeeKey = iLicenseFeeKey;
-											feeBase.LoadByKey();
+											result = feeBase.LoadByKey();
 										}
 									}
 									else

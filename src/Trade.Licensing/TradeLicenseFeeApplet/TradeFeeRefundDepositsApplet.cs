@@ -661,12 +661,14 @@ namespace Welririx.CDR.TradeLicense
          ILicenseContact lContact = (ILicenseContact)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", null, CurrentUser);
          IContact iContact = (IContact)ServerApplication.NewComponent("Welririx.Resources.Contact", null, CurrentUser);
          iContact.ContactKey = (int)this.GetStateValue(m_ApplicantKey);
-         rResult = iContact.LoadByKey();
+         string sContactType = (string)this.GetStateValue(m_ContactType);
+         // Only a licensee's applicant key is its contact key
+         if (sContactType != null && sContactType.ToUpper() == "LICENSEE")
+            rResult = iContact.LoadByKey();
          if (rResult.IsSuccess)
          {
             string sName = "";
             string sAddress = "";
-            string sContactType = (string)this.GetStateValue(m_ContactType);
             if (sContactType != null)
             {
                if (sContactType.ToUpper() == "LICENSEE")
@@ -753,7 +755,9 @@ namespace Welririx.CDR.TradeLicense
                      if (ftFeeTransaction != null)
                      {
                         ftFeeTransaction.TransactionNumber = (int)o;
-                           ftFeeTransaction.LoadByKey();
+                        Result rLoad = ftFeeTransaction.LoadByKey();
+                        if (!rLoad.IsSuccess || rLoad.IsNoDataFound)
+                           continue;
                         
                         Label lTransNo = CreateLabel("Transaction #: " + ftFeeTransaction.TransactionNumber.ToString(), "lblRefundTransNo_" + iComponentCnt.ToString(),
                            m_iFirstColOffset, iITop, EditBox.TextFormats.Default, 0, 300, false);
@@ -803,7 +807,7 @@ namespace Welririx.CDR.TradeLicense
                   long lDepTransNumber = Convert.ToInt64(sDepTransNo); 
                   Welririx.Billing.IDepositTransaction bTransaction; bTransaction = ServerApplication.NewComponent("Welririx.Billing.DepositTransaction", null, CurrentUser.UserInfo) as Welririx.Billing.IDepositTransaction;
                   bTransaction.DepositTransactionNumber = lDepTransNumber;
-                  rResult += bTransaction.Load();
+                  rResult = bTransaction.Load();
                if (rResult.IsSuccess && !rResult.IsNoDataFound)
 
                  {

@@ -334,10 +334,13 @@ namespace Welririx.CDR.TradeLicense
                             if (refundTransaction != null)
                             {
                                 refundTransaction.RefundTransactionNumber = refundTransNo;
-                                refundTransaction.LoadByKey();
-                                this.SetControlValue("lbRefundAmt", refundTransaction.RefundAmount.ToString());
-                                this.SetControlValue("lbTransNo", refundTransaction.RefundTransactionNumber.ToString());
-                                this.SetControlValue("lbTransDateTime", refundTransaction.TransactionDateTime.ToString());
+                                result = refundTransaction.LoadByKey();
+                                if (result.IsSuccess == true && !result.IsNoDataFound)
+                                {
+                                    this.SetControlValue("lbRefundAmt", refundTransaction.RefundAmount.ToString());
+                                    this.SetControlValue("lbTransNo", refundTransaction.RefundTransactionNumber.ToString());
+                                    this.SetControlValue("lbTransDateTime", refundTransaction.TransactionDateTime.ToString());
+                                }
                                 // Get the Refund Applicant infomration from the refund transaction - contact component
                                 result = refundTransaction.Contact.LoadByKey();
                                 if (result.IsSuccess == true)
@@ -486,7 +489,7 @@ namespace Welririx.CDR.TradeLicense
             
             // get the selected applicant
             result = GetSelectedApplicant();
-            if (result.Code != Result.NoDataFound.Code)
+            if (result.IsSuccess && result.Code != Result.NoDataFound.Code)
             {
                 this.SetViewPage(PagePath + "/TradeFeeRefundOverpayment.aspx");
                 AddCurrentPage("TradeFeeRefundOverpayment.aspx");
@@ -691,6 +694,10 @@ namespace Welririx.CDR.TradeLicense
                         if (result.IsSuccess == true && primaryApplicant != null)
                         {
                             this.SaveStateValue(m_ApplicantKey, primaryApplicant.PrimaryKey);
+                        }
+                        else
+                        {
+                            result += Result.NoDataFound;
                         }
                     }
                     else

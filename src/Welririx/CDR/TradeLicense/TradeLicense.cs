@@ -470,10 +470,14 @@ namespace Welririx.CDR.TradeLicense
         #region Overpayments, deposits and refunds
         /// <summary>
         /// Moves overpayment credit from this licence's application to the target licence's; the target is loaded by its key,
-        /// which is all a licence chosen in the popup carries
+        /// which is all a licence chosen in the popup carries. The amount must be above zero and within the credit.
         /// </summary>
         public Result TransferOverPayments(ITradeLicense target, IFeeTransaction transaction)
         {
+            if (transaction.Amount <= 0m || transaction.Amount > Application.TotalOverpayments)
+            {
+                return new Result(this, 2291013, ResultSeverity.Error, "The amount is not above zero or is more than the overpayment credit.");
+            }
             if (target.LoadByKey().IsNoDataFound)
             {
                 return new Result(this, 2291011, ResultSeverity.Error, "The licence to transfer to was not found.");
@@ -517,10 +521,15 @@ namespace Welririx.CDR.TradeLicense
         }
 
         /// <summary>
-        /// Pays overpayment credit back to the payee's contact: the credit is lowered by the amount
+        /// Pays overpayment credit back to the payee's contact: the credit is lowered by the amount, which must be above
+        /// zero and within the credit
         /// </summary>
         public Result RefundOverpayments(ref IRefundTransaction refund, ILicenseContact payee, IFeeTransaction transaction, ISupervisorApproval approval)
         {
+            if (transaction.Amount <= 0m || transaction.Amount > Application.TotalOverpayments)
+            {
+                return new Result(this, 2291013, ResultSeverity.Error, "The amount is not above zero or is more than the overpayment credit.");
+            }
             if (payee.LoadByKey().IsNoDataFound)
             {
                 return new Result(this, 2291012, ResultSeverity.Error, "The payee was not found.");
