@@ -74,6 +74,21 @@ namespace TradeLicense.Tests
         }
 
         [Fact]
+        public void APaymentConfirmedMeanwhileIsNotConfirmedAgain()
+        {
+            Start("TradeFeeConfirmApplet", 2, "gFeeConfirmGrid", "gFeesPaid");
+            Applet.ViewControl = new Control();
+            Applet.ViewControl.Controls.Add(m_ConfirmAmt);
+            Payment(3)["AmountConfirmed"] = 30m;
+            Payment(3)["Status"] = FeePayment.Confirmed;
+            Select(Grid("gFeeConfirmGrid"), 3);
+            Host.Run("OnFeeConfirmGridNext");
+
+            Assert.Equal("The payment is not awaiting confirmation.", Host.Run("OnFeePaymentConfirm").Message);
+            Assert.Equal("~/TradeLicense/TradeFeeConfirmDetail.aspx", Applet.CurrentView);
+        }
+
+        [Fact]
         public void ConfirmingMoreThanThePaymentSaysSoAndSavesNothing()
         {
             OpenAwaitingPayment();

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using Welririx.CDR;
 using Welririx.Core;
 using Welririx.Core.Data;
@@ -126,6 +127,23 @@ namespace TradeLicense.Tests
             Assert.Contains("The card has expired.", Applet.Messages);
             Assert.Contains("Payment is over the escrow current balance.", Applet.Messages);
             Assert.Empty(Keys(Grid("gFeePayments")));
+        }
+
+        [Theory]
+        [InlineData(CmdShowMessageBox.MessageBoxButton.Yes, "AdditionalContacts", 0)]  // the escrow payment goes
+        [InlineData(CmdShowMessageBox.MessageBoxButton.No, "Licensee", 1)]             // the licensee stays the payee
+        public void ChangingThePayeeDeletesTheEscrowPaymentsOnlyWhenTheClerkSaysYes(CmdShowMessageBox.MessageBoxButton answer, string payee, int payments)
+        {
+            Open(2);
+            AddPayment(ApplicationPaymentMethod.Escrow, 50m);
+            Controls["ddbContactType"] = "AdditionalContacts";
+            Host.Run("OnPayeeOptionSelect");
+            Host.Answer(answer);
+
+            Assert.Equal(payments, Keys(Grid("gFeePayments")).Length);
+            Assert.Equal(payee, Controls["ddbContactType"]);
+            if (payments == 1)
+                Assert.Equal("Alice M Baker", ((ContactReadOnlyApplet)Applet.ContainerChildren.Single(c => c.Container == "uccPayeeSwap").Applet).ContactName);
         }
 
         [Fact]

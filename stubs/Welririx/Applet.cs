@@ -308,6 +308,9 @@ namespace Welririx.UI.Web
     public Result OpenMessageBox(string text, CmdShowMessageBox.MessageBoxType type, EventDelegate callback, params CmdShowMessageBox.MessageBoxButton[] buttons)
     {
       Messages.Add(text);
+      // A Yes/No box offers both answers; the button given is its default
+      if (type == CmdShowMessageBox.MessageBoxType.YesNo)
+        buttons = new[] { CmdShowMessageBox.MessageBoxButton.Yes, CmdShowMessageBox.MessageBoxButton.No };
       PendingMessageBox = new MessageBox { Text = text, Callback = callback, Buttons = buttons };
       return Result.Success;
     }

@@ -707,7 +707,7 @@ namespace Welririx.CDR.TradeLicense
             if (args is object && args.Length > 0)
             {
                 sValue = args[0].ToString();
-                if (sValue == CmdShowMessageBox.MessageBoxButton.No.ToString())
+                if (sValue == CmdShowMessageBox.MessageBoxButton.Yes.ToString())
                 {
                     result += DeleteEscrowAccount();
                 }
@@ -723,7 +723,7 @@ namespace Welririx.CDR.TradeLicense
                             string ActionName = "";
                             string DataBindingExpression = "";
                             ActionName = "Welririx.Resources.ContactReadOnlyApplet";
-                            DataBindingExpression = "LicenseApplication.Licensee.ContactKey";
+                            DataBindingExpression = "TradeLicense.Licensee.ContactKey";
                             result = ChangeContainerChild("uccPayeeSwap", null, ActionName, DataBindingExpression, false, false, false);
                         }
                         else

@@ -113,6 +113,7 @@ namespace Welririx.CDR.TradeLicense
       catch (Exception ex)
       {
         OpenErrorBox(ex);
+        _result = Result.Failure(ex.Message);
       }
 
       return _result;
@@ -282,7 +283,7 @@ namespace Welririx.CDR.TradeLicense
 				decimal ConfirmAmt = 0.0M;
 				decimal TotalAmt = 0.0M;
 				string sConfirmAmtID = (string)GetStateValue(m_ConfirmAmtID);
-				string sDecoratedID = GetDecoratedID(sConfirmAmtID);
+				string sDecoratedID = sConfirmAmtID == null ? "" : GetDecoratedID(sConfirmAmtID);
 				object vConfirmAmt = GetControlValue(sDecoratedID);
 				if (vConfirmAmt != null)
 				{
@@ -327,7 +328,7 @@ namespace Welririx.CDR.TradeLicense
 							AddCurrentPage("TradeFeeConfirmReceipt.aspx");
 						}
 					}
-					else
+					else if (bValid)
 					{
 						OpenMessageBox("Invalid Confirmed Amount - The total confirmed amount is greater than the payment amount");
 					}
