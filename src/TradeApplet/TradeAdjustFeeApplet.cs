@@ -710,7 +710,7 @@ namespace Welririx.CDR.TradeLicense {
 							DBOperativeCollection ordering = new DBOperativeCollection();			
 							ordering.Add(new IDOperativeByCommonID("Billing","LineItemSetup.LineItemSetupKey", OrderByDirection.Descending));
 
-							result += theLineItemSetupCollection.Load(ors);
+							result += theLineItemSetupCollection.Load(ors, ordering);
 						}
 						else
 						{
@@ -830,7 +830,7 @@ namespace Welririx.CDR.TradeLicense {
 											selectedFee.Clear();
 											selectedFee.ApplicationFeeKey = applicationFeeKey;
 											// load the object into a fee component.
-											selectedFee.LoadByKey();
+											result = selectedFee.LoadByKey();
 											selectedFee.TotalAmount = selectedFee.TotalCharged;
 										}
 										IFee originalFee = (IFee) this.CompList.GetByID(m_OldFee);

@@ -73,7 +73,7 @@ namespace Welririx.Billing
   {
     int Count { get; }
     ILineItemSetup this[int index] { get; }
-    Result Load(Welririx.Core.Data.DBOperativeCollection criteria);
+    Result Load(Welririx.Core.Data.DBOperativeCollection criteria, Welririx.Core.Data.DBOperativeCollection ordering);
   }
 
   public interface ILineItem : IComponent

@@ -226,7 +226,7 @@ namespace Welririx.CDR
             save("Value", Value, oldFee.Value);
             save("TotalAmount", TotalAmount, oldFee.TotalAmount);
             save("IsWaived", IsWaived, oldFee.IsWaived);
-            save("FeeStatus", IsWaived ? "W" : "U", oldFee.IsWaived ? "W" : "U");
+            save("FeeStatus", IsWaived ? "W" : FeeStatus == FeeStatus.Invoiced ? "I" : "U", oldFee.IsWaived ? "W" : oldFee.FeeStatus == FeeStatus.Invoiced ? "I" : "U");
             save("IsHidden", IsHiddenInApplication, oldFee.IsHiddenInApplication);
             save("IsLiened", IsBillLiened, oldFee.IsBillLiened);
             save("Comments", Comments ?? "", oldFee.Comments ?? "");

@@ -186,6 +186,7 @@ namespace Welririx.CDR.TradeLicense
             catch (Exception l_oEx)
             {
                 OpenErrorBox(l_oEx);
+                l_oResult = Result.Failure(l_oEx.Message);
             }
 
             return l_oResult;
