@@ -60,10 +60,10 @@ namespace Welririx.CDR.TradeLicense
         private ComponentList m_AllSelectedFeesList;
 
         //the sum of total amounts for all the selected fees
-        private decimal m_TotalSelectedFees = (decimal)0.0;
+        private decimal m_TotalSelectedFees = 0m;
         private System.Collections.Hashtable m_SrcBgtNoHashTable;
 
-        private decimal m_TotalSelectedAtCostFees = (decimal)0.0;
+        private decimal m_TotalSelectedAtCostFees = 0m;
         private ComponentList m_AllAtCostFeesList;
 
         /// <summary>
@@ -172,11 +172,11 @@ namespace Welririx.CDR.TradeLicense
                 m_SrcBgtNoHashTable = new System.Collections.Hashtable();
                 SaveStateValue(m_DiscountCheck, false);
                 m_AllPaymentList = new ComponentList(CurrentUser);
-                SaveStateValue(m_PaymentKey, Convert.ToInt32(1));
-                SaveStateValue(m_ContactKey_old, Convert.ToInt32(1));
-                SaveStateValue(m_ContactKey, Convert.ToInt32(1));
-                SaveStateValue(m_ApplicantKey_old, Convert.ToInt32(1));
-                SaveStateValue(m_ApplicantKey, Convert.ToInt32(1));
+                SaveStateValue(m_PaymentKey, 1);
+                SaveStateValue(m_ContactKey_old, 1);
+                SaveStateValue(m_ContactKey, 1);
+                SaveStateValue(m_ApplicantKey_old, 1);
+                SaveStateValue(m_ApplicantKey, 1);
                 result = base.SetDefaultValues();
                 if (CompList is object)
                 {
@@ -189,30 +189,30 @@ namespace Welririx.CDR.TradeLicense
                 // Applicant
                 if (CompList.GetByID(m_APPL) is null)
                 {
-                    var applicant = (ILicenseContact)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", (IComponent)null, CurrentUser);
+                    var applicant = (ILicenseContact)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", null, CurrentUser);
                     if (applicant is object)
                     {
-                        CompList.Add((IComponent)applicant, m_APPL);
+                        CompList.Add(applicant, m_APPL);
                     }
                 }
 
                 // EscrowAccountCollection
                 if (CompList.GetByID(m_EscrowAccountCollection) is null)
                 {
-                    var escrowAccountCollection = (IEscrowAccountCollection)ServerApplication.NewComponent("Welririx.Resources.EscrowAccountCollection", (IComponent)null, CurrentUser);
+                    var escrowAccountCollection = (IEscrowAccountCollection)ServerApplication.NewComponent("Welririx.Resources.EscrowAccountCollection", null, CurrentUser);
                     if (escrowAccountCollection is object)
                     {
-                        CompList.Add((IComponent)escrowAccountCollection, m_EscrowAccountCollection);
+                        CompList.Add(escrowAccountCollection, m_EscrowAccountCollection);
                     }
                 }
 
                 // Fee 
                 if (CompList.GetByID(m_FEE) is null)
                 {
-                    var fee = (IFee)ServerApplication.NewComponent("Welririx.CDR.Fee", (IComponent)null, CurrentUser);
+                    var fee = (IFee)ServerApplication.NewComponent("Welririx.CDR.Fee", null, CurrentUser);
                     if (fee is object)
                     {
-                        CompList.Add((IComponent)fee, m_FEE);
+                        CompList.Add(fee, m_FEE);
                     }
                 }
 
@@ -221,18 +221,18 @@ namespace Welririx.CDR.TradeLicense
                 {
                     if (!CurrentUser.HasPurchasedServerLicense("CDR Billing"))
                     {
-                        var feePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
+                        var feePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                         if (feePayment is object)
                         {
-                            CompList.Add((IComponent)feePayment, m_FEEPAYMENT);
+                            CompList.Add(feePayment, m_FEEPAYMENT);
                         }
                     }
                     else
                     {
-                        var feePayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
+                        var feePayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                         if (feePayment is object)
                         {
-                            CompList.Add((IComponent)feePayment, m_FEEPAYMENT);
+                            CompList.Add(feePayment, m_FEEPAYMENT);
                         }
                     }
                 }
@@ -240,10 +240,10 @@ namespace Welririx.CDR.TradeLicense
                 // SupervisorApproval
                 if (CompList.GetByID(m_SupervisorApproval) is null)
                 {
-                    var sa = (ISupervisorApproval)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.SupervisorApproval", (IComponent)null, CurrentUser);
+                    var sa = (ISupervisorApproval)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.SupervisorApproval", null, CurrentUser);
                     if (sa is object)
                     {
-                        CompList.Add((IComponent)sa, m_SupervisorApproval);
+                        CompList.Add(sa, m_SupervisorApproval);
                     }
                 }
 
@@ -362,14 +362,13 @@ namespace Welririx.CDR.TradeLicense
                             // Set amount now if balance is negative or existing payment methods have no required fields
                             decimal dBalanceAmt = new decimal(0, 0, 0, false, 1);
                             dBalanceAmt = (decimal)GetStateValue(m_BalanceAmt);
-                            if (dBalanceAmt > (decimal)0.0)
+                            if (dBalanceAmt > 0m)
                             {
                                 oFeePayment.PaymentAmount = (decimal)GetStateValue(m_BalanceAmt);
                             }
 
                             // Set default payment date/time to current
-                            DateTime time = oFeePayment.PaymentDateTime;
-                            if (time.Year <= 1)
+                            if (oFeePayment.PaymentDateTime.Year <= 1)
                             {
                                 oFeePayment.PaymentDateTime = ServerApplication.GetDateNow();
                             }
@@ -391,7 +390,7 @@ namespace Welririx.CDR.TradeLicense
                             // Set amount now if balance is negative or existing payment methods have no required fields
                             decimal dBalanceAmt = new decimal(0, 0, 0, false, 1);
                             dBalanceAmt = (decimal)GetStateValue(m_BalanceAmt);
-                            if (dBalanceAmt > (decimal)0.0)
+                            if (dBalanceAmt > 0m)
                             {
                                 feePayment.Amount = (decimal)GetStateValue(m_BalanceAmt);
                             }
@@ -417,7 +416,7 @@ namespace Welririx.CDR.TradeLicense
                         {
                             result = ServerApplication.Strings.LoadLocalString(ref strTemp, this, "PayConfirmOver");
                             objPayConfirmLink.Text = strTemp;
-                            ((WebControl)objPayConfirmLink).Font.Underline = false;
+                            objPayConfirmLink.Font.Underline = false;
                         }
                     }
                     else if (dSelectedTotal > new decimal(5, 0, 0, false, 3))
@@ -426,7 +425,7 @@ namespace Welririx.CDR.TradeLicense
                         {
                             result = ServerApplication.Strings.LoadLocalString(ref strTemp, this, "PayConfirmUnder");
                             objPayConfirmLink.Text = strTemp;
-                            ((WebControl)objPayConfirmLink).Font.Underline = false;
+                            objPayConfirmLink.Font.Underline = false;
                         }
                     }
                 }
@@ -443,12 +442,12 @@ namespace Welririx.CDR.TradeLicense
             var feePayGrid = (Grid)FindControl("gFeePayGrid");
             if (feePayGrid is object)
             {
-                GridColumn gcFeeCalcKey = new GridColumn("gcFeeAccountKey", "Account Key", "Fee.AccountKey");
-                gcFeeCalcKey.ID = "gcFeeAccountKey";
-                gcFeeCalcKey.DataType = DataType.Text;
-                gcFeeCalcKey.Format = Welririx.UI.Web.Controls.EditBox.TextFormats.Language;
-                gcFeeCalcKey.HideAlways = true;
-                feePayGrid.Columns.Add(gcFeeCalcKey);
+                GridColumn gcFeeAccountKey = new GridColumn("gcFeeAccountKey", "Account Key", "Fee.AccountKey");
+                gcFeeAccountKey.ID = "gcFeeAccountKey";
+                gcFeeAccountKey.DataType = DataType.Text;
+                gcFeeAccountKey.Format = Welririx.UI.Web.Controls.EditBox.TextFormats.Language;
+                gcFeeAccountKey.HideAlways = true;
+                feePayGrid.Columns.Add(gcFeeAccountKey);
 
                 GridColumn gcACFeeAccountNumber = new GridColumn("gcACFeeAccountNumber", "Account #", "Account.Number");
                 gcACFeeAccountNumber.DataType = DataType.Link_JavaScript;
@@ -464,11 +463,11 @@ namespace Welririx.CDR.TradeLicense
             var atcostFees = (Grid)FindControl("gAtCostFees");
             if (atcostFees is object)
             {
-                GridColumn gcFeeCalcKey = new GridColumn("gcACFeeAccountKey", "Account Key", "Fee.AccountKey");
-                gcFeeCalcKey.DataType = DataType.Text;
-                gcFeeCalcKey.Format = Welririx.UI.Web.Controls.EditBox.TextFormats.Language;
-                gcFeeCalcKey.HideAlways = true;
-                atcostFees.Columns.Add(gcFeeCalcKey);
+                GridColumn gcACFeeAccountKey = new GridColumn("gcACFeeAccountKey", "Account Key", "Fee.AccountKey");
+                gcACFeeAccountKey.DataType = DataType.Text;
+                gcACFeeAccountKey.Format = Welririx.UI.Web.Controls.EditBox.TextFormats.Language;
+                gcACFeeAccountKey.HideAlways = true;
+                atcostFees.Columns.Add(gcACFeeAccountKey);
 
                 GridColumn gcACFeeAccountNumber = new GridColumn("gcACFeeAccountNumber", "Account #", "Account.Number");
                 gcACFeeAccountNumber.DataType = DataType.Link_JavaScript;
@@ -500,7 +499,7 @@ namespace Welririx.CDR.TradeLicense
                 result = cmpLicense.LoadByKey();
                 if (result.IsSuccess)
                 {
-                    SaveStateValue(m_ApplicantKey, Convert.ToInt32(1));
+                    SaveStateValue(m_ApplicantKey, 1);
                     SaveStateValue(m_ContactKey, cmpLicense.Licensee.ContactKey);
                     result = OpenWindow(this.PagePath + "/TradeFeePayment.aspx", 1100, 700);
                     AddCurrentPage("TradeFeePayment.aspx");
@@ -650,12 +649,11 @@ namespace Welririx.CDR.TradeLicense
                     {
                         foreach (DictionaryEntry objItem in AllPaymentList)
                         {
-                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                            var oDic = (DictionaryEntry)objItem;
+                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
 
                             if (objFeePayment is object)
                             {
-                                objFeePayment = (IFeePayment)oDic.Value;
+                                objFeePayment = (IFeePayment)objItem.Value;
                                 if (objFeePayment is object)
                                 {
                                     if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
@@ -671,12 +669,11 @@ namespace Welririx.CDR.TradeLicense
                     {
                         foreach (DictionaryEntry objItem in AllPaymentList)
                         {
-                            var objPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                            var oDic = (DictionaryEntry)objItem;
+                            var objPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
 
                             if (objPayment is object)
                             {
-                                objPayment = (IPayment)oDic.Value;
+                                objPayment = (IPayment)objItem.Value;
                                 if (objPayment is object)
                                 {
                                     if (objPayment.Method.ToUpper() == "ESCROW")
@@ -766,13 +763,13 @@ namespace Welririx.CDR.TradeLicense
                 }
                 else
                 {
-                    ILicenseContact objLicensee = ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", (IComponent)null, this.CurrentUser) as ILicenseContact;
-                    objLicensee.ApplicantKey = nApplicantKey;
-                    result += objLicensee.LoadByKey();
+                    ILicenseContact objApplicant = ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", null, this.CurrentUser) as ILicenseContact;
+                    objApplicant.ApplicantKey = nApplicantKey;
+                    result += objApplicant.LoadByKey();
                     if (result.IsSuccess)
                     {
                         mainCriteria.Add(new IDOperativeByCommonID("Resources", "EscrowAccount"));
-                        subCriteria.Add(new IDOperativeByCommonID("Resources", "EscrowAccount.AccountHolder", ComparisonOperator.Equal, objLicensee.Contact.ContactKey));
+                        subCriteria.Add(new IDOperativeByCommonID("Resources", "EscrowAccount.AccountHolder", ComparisonOperator.Equal, objApplicant.Contact.ContactKey));
                     }
                 }
 
@@ -782,7 +779,7 @@ namespace Welririx.CDR.TradeLicense
                     if (objFeePayment is object)
                     {
                         CompList.Remove(objFeePayment, m_FEEPAYMENT);
-                        objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
+                        objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                         if (objFeePayment is object)
                         {
                             CompList.Add(objFeePayment, m_FEEPAYMENT);
@@ -816,7 +813,7 @@ namespace Welririx.CDR.TradeLicense
                     if (objBillingPmt is object)
                     {
                         CompList.Remove(objBillingPmt, m_FEEPAYMENT);
-                        objBillingPmt = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
+                        objBillingPmt = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                         if (objBillingPmt is object)
                         {
                             CompList.Add(objBillingPmt, m_FEEPAYMENT);
@@ -1021,12 +1018,11 @@ namespace Welririx.CDR.TradeLicense
                                 {
                                     foreach (DictionaryEntry objItem in lstPayments)
                                     {
-                                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                                        var oDic = (DictionaryEntry)objItem;
+                                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
 
                                         if (objFeePayment is object)
                                         {
-                                            objFeePayment = (IFeePayment)oDic.Value;
+                                            objFeePayment = (IFeePayment)objItem.Value;
                                             if (objFeePayment is object)
                                             {
                                                 if (objFeePayment.EscrowAccount.AccountNumber == (string)GetStateValue(m_EscrowAccountID))
@@ -1040,7 +1036,7 @@ namespace Welririx.CDR.TradeLicense
                                 }
                             }
 
-                            IEscrowAccount objEscrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", (IComponent)null, CurrentUser);
+                            IEscrowAccount objEscrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", null, CurrentUser);
                             if (objEscrowAccount is object)
                             {
                                 objEscrowAccount.AccountNumber = GetStateValue(m_EscrowAccountID).ToString();
@@ -1062,8 +1058,7 @@ namespace Welririx.CDR.TradeLicense
                     bool cardExpired = false;
                     if (newFeePayment.CardExpirationDate <= DateTime.Now)
                     {
-                        DateTime dt = newFeePayment.CardExpirationDate;
-                        if (dt.Year > 1)
+                        if (newFeePayment.CardExpirationDate.Year > 1)
                         {
                             if (newFeePayment.PaymentMethod == ApplicationPaymentMethod.CreditCard
                                 || newFeePayment.PaymentMethod == ApplicationPaymentMethod.DebitCard)
@@ -1101,8 +1096,7 @@ namespace Welririx.CDR.TradeLicense
                             }
                             else
                             {
-                                var sPaymentMethod = temp.PaymentMethod + " payment already exists";
-                                this.OpenMessageBox(sPaymentMethod);
+                                this.OpenMessageBox(temp.PaymentMethod + " payment already exists");
                             }
                         }
                         else
@@ -1138,15 +1132,14 @@ namespace Welririx.CDR.TradeLicense
                                 {
                                     foreach (DictionaryEntry objItem in lstPayments)
                                     {
-                                        var objFeePayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                                        var oDic = (DictionaryEntry)objItem;
+                                        var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
 
-                                        if (objFeePayment is object)
+                                        if (objBillingPayment is object)
                                         {
-                                            objFeePayment = (IPayment)oDic.Value;
-                                            if (objFeePayment is object)
+                                            objBillingPayment = (IPayment)objItem.Value;
+                                            if (objBillingPayment is object)
                                             {
-                                                if (objFeePayment.EscrowAccount.AccountNumber == (string)GetStateValue(m_EscrowAccountID))
+                                                if (objBillingPayment.EscrowAccount.AccountNumber == (string)GetStateValue(m_EscrowAccountID))
                                                 {
                                                     OpenMessageBox("Escrow account already used for payment.");
                                                     return result;
@@ -1157,7 +1150,7 @@ namespace Welririx.CDR.TradeLicense
                                 }
                             }
 
-                            IEscrowAccount objEscrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", (IComponent)null, CurrentUser);
+                            IEscrowAccount objEscrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", null, CurrentUser);
                             if (objEscrowAccount is object)
                             {
                                 objEscrowAccount.AccountNumber = GetStateValue(m_EscrowAccountID).ToString();
@@ -1217,8 +1210,7 @@ namespace Welririx.CDR.TradeLicense
                             }
                             else
                             {
-                                var payment = temp.Method + " payment already exists";
-                                this.OpenMessageBox(payment);
+                                this.OpenMessageBox(temp.Method + " payment already exists");
                             }
                         }
                         else
@@ -1723,11 +1715,11 @@ namespace Welririx.CDR.TradeLicense
             var saveregularpayment = true;
             bool bDiscount = (bool)GetStateValue(m_DiscountCheck);
             string strContactType = (string)GetStateValue(m_ContactType);
-            var objLicensee = (ILicenseContact)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", (IComponent)null, CurrentUser);
+            var objApplicant = (ILicenseContact)ServerApplication.NewComponent("Welririx.CDR.TradeLicense.LicenseContact", null, CurrentUser);
             var objTradeLicense = (ITradeLicense)CompList.GetByID(m_APTRADE);
             var objSA = (ISupervisorApproval)CompList.GetByID(m_SupervisorApproval);
-            var objContact = (IContact)ServerApplication.NewComponent("Welririx.Resources.Contact", (IComponent)null, CurrentUser);
-            if (objTradeLicense is object && objLicensee is object && objContact is object && objSA is object)
+            var objContact = (IContact)ServerApplication.NewComponent("Welririx.Resources.Contact", null, CurrentUser);
+            if (objTradeLicense is object && objApplicant is object && objContact is object && objSA is object)
             {
                 if (objTradeLicense is object && objTradeLicense.Application.ApplicationKey > 1)
                 {
@@ -1742,7 +1734,7 @@ namespace Welririx.CDR.TradeLicense
                     }
                     else
                     {
-                        objLicensee.ApplicantKey = (int)GetStateValue(m_ApplicantKey);
+                        objApplicant.ApplicantKey = (int)GetStateValue(m_ApplicantKey);
                     }
                 }
 
@@ -1750,7 +1742,7 @@ namespace Welririx.CDR.TradeLicense
                 {
                     if (m_AllSelectedFeesList.Count > 0)
                     {
-                        result = objTradeLicense.ApplyRegularPayments(objContact, objLicensee, this.m_AllPaymentList, this.m_AllSelectedFeesList, objSA);
+                        result = objTradeLicense.ApplyRegularPayments(objContact, objApplicant, this.m_AllPaymentList, this.m_AllSelectedFeesList, objSA);
                     }
                 }
                 else if (m_TotalSelectedFees > new decimal(0, 0, 0, false, 1) && m_AllSelectedFeesList.Count > 0)
@@ -1764,7 +1756,7 @@ namespace Welririx.CDR.TradeLicense
                 {
                     if (saveregularpayment == true && m_AllAtCostFeesList.Count > 0 && objTradeLicense.Application.TotalDeposits != new decimal(0, 0, 0, false, 1))
                     {
-                        result = objTradeLicense.PaySelectedAtCostFees(objContact, objLicensee, this.m_AllAtCostFeesList);
+                        result = objTradeLicense.PaySelectedAtCostFees(objContact, objApplicant, this.m_AllAtCostFeesList);
                     }
                 }
             }
@@ -1954,7 +1946,7 @@ namespace Welririx.CDR.TradeLicense
                         var objBillingPayment = ServerApplication.NewComponent<IPayment>(CurrentUser);
                         if (objBillingPayment is object)
                         {
-                            objBillingPayment = (Welririx.Billing.IPayment)((DictionaryEntry)item).Value;
+                            objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                             if (objBillingPayment is object && objBillingPayment.Method.ToUpper() == "ESCROW")
                             {
                                 IEscrowAccount escrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", null, CurrentUser);
@@ -1973,13 +1965,13 @@ namespace Welririx.CDR.TradeLicense
                     }
                     else
                     {
-                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
+                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                         if (objFeePayment is object)
                         {
-                            objFeePayment = (IFeePayment)((DictionaryEntry)item).Value;
+                            objFeePayment = (IFeePayment)item.Value;
                             if (objFeePayment is object && objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
                             {
-                                IEscrowAccount escrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", (IComponent)null, CurrentUser);
+                                IEscrowAccount escrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", null, CurrentUser);
                                 if (escrowAccount is object)
                                 {
                                     escrowAccount.AccountNumber = objFeePayment.EscrowAccount.AccountNumber;
@@ -2033,11 +2025,10 @@ namespace Welririx.CDR.TradeLicense
             {
                 foreach (DictionaryEntry item in componentList)
                 {
-                    var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                    var oDic = (DictionaryEntry)item;
+                    var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                     if (objFeePayment is object)
                     {
-                        objFeePayment = (IFeePayment)oDic.Value;
+                        objFeePayment = (IFeePayment)item.Value;
                         if (objFeePayment is object && objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
                         {
                             dTotalEscrowAmount += objFeePayment.PaymentAmount;
@@ -2071,14 +2062,14 @@ namespace Welririx.CDR.TradeLicense
                     if (objTL is object)
                     {
                         SaveStateValue(m_ApplicantKey_old, GetStateValue(m_ApplicantKey));
-                        SaveStateValue(m_ApplicantKey, Convert.ToInt32(1));
+                        SaveStateValue(m_ApplicantKey, 1);
                         SaveStateValue(m_ContactKey_old, GetStateValue(m_ContactKey));
                         SaveStateValue(m_ContactKey, objTL.Licensee.ContactKey);
                     }
                     else
                     {
-                        SaveStateValue(m_ApplicantKey, Convert.ToInt32(1));
-                        SaveStateValue(m_ContactKey, Convert.ToInt32(1));
+                        SaveStateValue(m_ApplicantKey, 1);
+                        SaveStateValue(m_ContactKey, 1);
                         result = Result.NoDataFound;
                     }
                 }
@@ -2117,8 +2108,8 @@ namespace Welririx.CDR.TradeLicense
                                 string strTemp = "";
                                 result = ServerApplication.Strings.LoadLocalString(ref strTemp, this, "NoSelectedLicenseContact");
                                 OpenMessageBox(strTemp);
-                                SaveStateValue(m_ApplicantKey, Convert.ToInt32(1));
-                                SaveStateValue(m_ContactKey, Convert.ToInt32(1));
+                                SaveStateValue(m_ApplicantKey, 1);
+                                SaveStateValue(m_ContactKey, 1);
                                 result = Result.NoDataFound;
                             }
                         }
@@ -2147,11 +2138,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        IFeePayment objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                        var oDic = (DictionaryEntry)item;
+                        IFeePayment objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                         if (objFeePayment is object)
                         {
-                            objFeePayment = (IFeePayment)oDic.Value;
+                            objFeePayment = (IFeePayment)item.Value;
                             if (objFeePayment is object)
                             {
                                 if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
@@ -2168,11 +2158,10 @@ namespace Welririx.CDR.TradeLicense
                         {
                             foreach (DictionaryEntry item in m_AllPaymentList)
                             {
-                                IFeePayment objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                                var oDic = (DictionaryEntry)item;
+                                IFeePayment objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                                 if (objFeePayment is object)
                                 {
-                                    objFeePayment = (IFeePayment)oDic.Value;
+                                    objFeePayment = (IFeePayment)item.Value;
                                     if (objFeePayment is object)
                                     {
                                         if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
@@ -2195,10 +2184,9 @@ namespace Welririx.CDR.TradeLicense
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
                         var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
-                        var oDic = (DictionaryEntry)item;
                         if (objBillingPayment is object)
                         {
-                            objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                            objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                             if (objBillingPayment is object)
                             {
                                 if (objBillingPayment.Method.ToUpper() == "ESCROW")
@@ -2215,11 +2203,10 @@ namespace Welririx.CDR.TradeLicense
                         {
                             foreach (DictionaryEntry item in m_AllPaymentList)
                             {
-                                var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                                var oDic = (DictionaryEntry)item;
+                                var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                                 if (objBillingPayment is object)
                                 {
-                                    objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                                    objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                                     if (objBillingPayment is object)
                                     {
                                         if (objBillingPayment.Method.ToUpper() == "ESCROW")
@@ -2288,7 +2275,7 @@ namespace Welririx.CDR.TradeLicense
                             }
                         }
 
-                        IEscrowAccount escrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", (IComponent)null, CurrentUser);
+                        IEscrowAccount escrowAccount = (IEscrowAccount)ServerApplication.NewComponent("Welririx.Resources.EscrowAccount", null, CurrentUser);
                         escrowAccount.AccountNumber = accountId;
                         result += escrowAccount.LoadByID();
                         if (result.IsSuccess)
@@ -2420,7 +2407,7 @@ namespace Welririx.CDR.TradeLicense
                         {
                             foreach (GridState.GridRow aRow in GrdState.SelectedRows)
                             {
-                                IFee selectedFee = (IFee)ServerApplication.NewComponent("Welririx.CDR.Fee", (IComponent)null, CurrentUser);
+                                IFee selectedFee = (IFee)ServerApplication.NewComponent("Welririx.CDR.Fee", null, CurrentUser);
                                 result += FillFeeInfoFromGridRow(aRow, selectedFee, 0);
                                 if (result.IsSuccess)
                                 {
@@ -2619,7 +2606,7 @@ namespace Welririx.CDR.TradeLicense
                     dmTotalSrcBgtFees = dmTotalSrcBgtFees + dmVal;
                 }
 
-                dmTotalSrcBgtFees = dmTotalSrcBgtFees * (decimal)(-1.0);
+                dmTotalSrcBgtFees = dmTotalSrcBgtFees * -1m;
             }
 
             return result;
@@ -2639,36 +2626,35 @@ namespace Welririx.CDR.TradeLicense
             {
                 foreach (DictionaryEntry item in componentList)
                 {
-                    IFeePayment objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                    var oDic = (DictionaryEntry)item;
+                    IFeePayment objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                     if (objFeePayment is object)
                     {
-                        objFeePayment = (IFeePayment)oDic.Value;
+                        objFeePayment = (IFeePayment)item.Value;
                         if (objFeePayment is object)
                         {
-                            string sPaymentMethod = "";
+                            string sPaymentDesc = "";
                             if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.Check)
                             {
-                                sPaymentMethod = "Check # ";
-                                sPaymentMethod += objFeePayment.CheckNumber.ToString();
+                                sPaymentDesc = "Check # ";
+                                sPaymentDesc += objFeePayment.CheckNumber.ToString();
                             }
                             else if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.CreditCard || objFeePayment.PaymentMethod == ApplicationPaymentMethod.DebitCard)
                             {
                                 if (objFeePayment.CardType.Length > 0)
                                 {
-                                    sPaymentMethod = objFeePayment.CardType.ToString();
-                                    sPaymentMethod += " ";
+                                    sPaymentDesc = objFeePayment.CardType.ToString();
+                                    sPaymentDesc += " ";
                                 }
                             }
                             else if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
                             {
-                                sPaymentMethod = "Escrow Account # ";
-                                sPaymentMethod += objFeePayment.EscrowAccount.AccountNumber.ToString();
+                                sPaymentDesc = "Escrow Account # ";
+                                sPaymentDesc += objFeePayment.EscrowAccount.AccountNumber.ToString();
                             }
 
                             string strType = "";
                             strType = objFeePayment.PaymentMethod.ToString();
-                            FillPaymentData(strType, objFeePayment.PaymentAmount, objFeePayment.PaymentKey, sPaymentMethod, objFeePayment.PaymentDateTime, TempTable);
+                            FillPaymentData(strType, objFeePayment.PaymentAmount, objFeePayment.PaymentKey, sPaymentDesc, objFeePayment.PaymentDateTime, TempTable);
                         }
                     }
                 }
@@ -2700,52 +2686,51 @@ namespace Welririx.CDR.TradeLicense
             {
                 foreach (DictionaryEntry item in componentList)
                 {
-                    var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                    var oDic = (DictionaryEntry)item;
+                    var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                     if (objBillingPayment is object)
                     {
-                        objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                        objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                         if (objBillingPayment is object)
                         {
-                            string sPaymentMethod = "";
+                            string sPaymentDesc = "";
                             if (objBillingPayment.Method.ToUpper() == "CHECK")
                             {
-                                sPaymentMethod = "Check # ";
-                                sPaymentMethod += objBillingPayment.CheckNumber;
+                                sPaymentDesc = "Check # ";
+                                sPaymentDesc += objBillingPayment.CheckNumber;
                             }
                             else if (objBillingPayment.Method.ToUpper() == "CREDIT" || objBillingPayment.Method.ToUpper() == "DEBIT")
                             {
                                 if (objBillingPayment.CardType.Length > 0)
                                 {
-                                    sPaymentMethod = objBillingPayment.CardType.ToString();
-                                    sPaymentMethod += " ";
+                                    sPaymentDesc = objBillingPayment.CardType.ToString();
+                                    sPaymentDesc += " ";
                                 }
                             }
                             else if (objBillingPayment.Method == "ESCROW")
                             {
-                                sPaymentMethod = "Escrow Account # ";
-                                sPaymentMethod += objBillingPayment.EscrowAccount.AccountNumber.ToString();
+                                sPaymentDesc = "Escrow Account # ";
+                                sPaymentDesc += objBillingPayment.EscrowAccount.AccountNumber.ToString();
                             }
 
                             string strType = "";
                             strType = objBillingPayment.Method;
-                            FillPaymentData(strType, objBillingPayment.Amount, objBillingPayment.PaymentKey, sPaymentMethod, objBillingPayment.ReceivedDateTime, tempTable);
+                            FillPaymentData(strType, objBillingPayment.Amount, objBillingPayment.PaymentKey, sPaymentDesc, objBillingPayment.ReceivedDateTime, tempTable);
                         }
                     }
                 }
                 {
                     string sName = "gFeePayments";
-                    var grd = (GridState)GetControlValue(sName);
-                    if (grd is object)
+                    var grdState = (GridState)GetControlValue(sName);
+                    if (grdState is object)
                     {
-                        grd.AddData(tempTable);
+                        grdState.AddData(tempTable);
                     }
                     else
                     {
-                        var grdState = (Grid)FindControl(sName);
-                        if (grdState is object)
+                        var grd = (Grid)FindControl(sName);
+                        if (grd is object)
                         {
-                            grdState.AddData(tempTable);
+                            grd.AddData(tempTable);
                         }
                     }
                 }
@@ -2794,11 +2779,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in lstPayments)
                     {
-                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                        var oDic = (DictionaryEntry)item;
+                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                         if (objFeePayment is object)
                         {
-                            objFeePayment = (IFeePayment)oDic.Value;
+                            objFeePayment = (IFeePayment)item.Value;
                             if (objFeePayment is object)
                             {
                                 if (objFeePayment.PaymentKey == nPaymentKey)
@@ -2818,11 +2802,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in lstPayments)
                     {
-                        var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                        var oDic = (DictionaryEntry)item;
+                        var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                         if (objBillingPayment is object)
                         {
-                            objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                            objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                             if (objBillingPayment is object)
                             {
                                 if (objBillingPayment.PaymentKey == nPaymentKey)
@@ -2849,11 +2832,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                        var oDic = (DictionaryEntry)item;
+                        var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                         if (objFeePayment is object)
                         {
-                            objFeePayment = (IFeePayment)oDic.Value;
+                            objFeePayment = (IFeePayment)item.Value;
                             if (objFeePayment is object)
                             {
                                 if (objFeePayment.PaymentKey == nPaymentKey)
@@ -2873,11 +2855,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                        var oDic = (DictionaryEntry)item;
+                        var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                         if (objBillingPayment is object)
                         {
-                            objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                            objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                             if (objBillingPayment is object)
                             {
                                 if (objBillingPayment.PaymentKey == nPaymentKey)
@@ -2910,11 +2891,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        var oDic = (DictionaryEntry)item;
-                        if (oDic.Value is object)
+                        if (item.Value is object)
                         {
-                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                            objFeePayment = (IFeePayment)oDic.Value;
+                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
+                            objFeePayment = (IFeePayment)item.Value;
                             if (objFeePayment is object)
                             {
                                 if (objFeePayment.PaymentKey == nPaymentKey)
@@ -2936,11 +2916,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        var oDic = (DictionaryEntry)item;
-                        if (oDic.Value is object)
+                        if (item.Value is object)
                         {
                             var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
-                            objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                            objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                             if (objBillingPayment is object)
                             {
                                 if (objBillingPayment.PaymentKey == nPaymentKey)
@@ -2971,11 +2950,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        var oDic = (DictionaryEntry)item;
-                        if (oDic.Value is object)
+                        if (item.Value is object)
                         {
-                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                            objFeePayment = (IFeePayment)oDic.Value;
+                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
+                            objFeePayment = (IFeePayment)item.Value;
                             if (objFeePayment is object)
                             {
                                 dmTotalAmount += objFeePayment.PaymentAmount;
@@ -2987,11 +2965,10 @@ namespace Welririx.CDR.TradeLicense
                 {
                     foreach (DictionaryEntry item in m_AllPaymentList)
                     {
-                        var oDic = (DictionaryEntry)item;
-                        if (oDic.Value is object)
+                        if (item.Value is object)
                         {
-                            var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                            objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                            var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
+                            objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                             if (objBillingPayment is object)
                             {
                                 dmTotalAmount += objBillingPayment.Amount;
@@ -3000,7 +2977,7 @@ namespace Welririx.CDR.TradeLicense
                     }
                 }
 
-                dmTotalAmount *= (decimal)(-1.0);
+                dmTotalAmount *= -1m;
             }
         }
 
@@ -3041,12 +3018,12 @@ namespace Welririx.CDR.TradeLicense
                     if (dmOverPayment != new decimal(0, 0, 0, false, 1))
                     {
                         decimal dmOvrPaymntValue = new decimal(0, 0, 0, false, 1);
-                        dmOvrPaymntValue = dmOverPayment * (decimal)(-1.0);
+                        dmOvrPaymntValue = dmOverPayment * -1m;
 
                         if (this.m_TotalSelectedFees <= dmOvrPaymntValue)
                         {
                             dmOverPayment = this.m_TotalSelectedFees;
-                            dmOverPayment *= (decimal)(-1.0);
+                            dmOverPayment *= -1m;
                         }
                     }
                 }
@@ -3078,11 +3055,10 @@ namespace Welririx.CDR.TradeLicense
                     {
                         foreach (DictionaryEntry item in componentList)
                         {
-                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", (IComponent)null, CurrentUser);
-                            var oDic = (DictionaryEntry)item;
+                            var objFeePayment = (IFeePayment)ServerApplication.NewComponent("Welririx.CDR.FeePayment", null, CurrentUser);
                             if (objFeePayment is object)
                             {
-                                objFeePayment = (IFeePayment)oDic.Value;
+                                objFeePayment = (IFeePayment)item.Value;
                                 if (objFeePayment is object)
                                 {
                                     if (objFeePayment.PaymentMethod == ApplicationPaymentMethod.Escrow)
@@ -3098,11 +3074,10 @@ namespace Welririx.CDR.TradeLicense
                     {
                         foreach (DictionaryEntry item in componentList)
                         {
-                            var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", (IComponent)null, CurrentUser);
-                            var oDic = (DictionaryEntry)item;
+                            var objBillingPayment = (IPayment)ServerApplication.NewComponent("Welririx.Billing.Payment", null, CurrentUser);
                             if (objBillingPayment is object)
                             {
-                                objBillingPayment = (Welririx.Billing.IPayment)oDic.Value;
+                                objBillingPayment = (Welririx.Billing.IPayment)item.Value;
                                 if (objBillingPayment is object)
                                 {
                                     if (objBillingPayment.Method.ToUpper() == "ESCROW")
@@ -3180,7 +3155,7 @@ namespace Welririx.CDR.TradeLicense
                     {
                         foreach (GridState.GridRow aRow in GrdState.SelectedRows)
                         {
-                            IFee selectedFee = (IFee)ServerApplication.NewComponent("Welririx.CDR.Fee", (IComponent)null, CurrentUser);
+                            IFee selectedFee = (IFee)ServerApplication.NewComponent("Welririx.CDR.Fee", null, CurrentUser);
                             foreach (GridState.GridCell cell in aRow.Cells)
                             {
 
