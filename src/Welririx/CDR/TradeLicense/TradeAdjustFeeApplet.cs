@@ -113,9 +113,7 @@ namespace Welririx.CDR.TradeLicense {
 		/// <returns>Result of Retrieval</returns>
 		protected override Result RetrieveStateSettings()
 		{
-			Result result = base.RetrieveStateSettings();
-	
-			return result;
+			return base.RetrieveStateSettings();
 		}
 
 
@@ -173,23 +171,23 @@ namespace Welririx.CDR.TradeLicense {
 
 				if(CompList.GetByID(m_Fee) == null)
 				{
-					IFee fee = (IFee) ServerApplication.NewComponent("Welririx.CDR.Fee", (IComponent)null, this.CurrentUser);
+					IFee fee = (IFee) ServerApplication.NewComponent("Welririx.CDR.Fee", null, this.CurrentUser);
 					if(fee != null) 
-						this.CompList.Add((IComponent)fee,m_Fee);
+						this.CompList.Add(fee,m_Fee);
 				}
 
 				if(CompList.GetByID(m_OldFee) == null)
 				{
-					IFee fee = (IFee) ServerApplication.NewComponent("Welririx.CDR.Fee", (IComponent)null, this.CurrentUser);
+					IFee fee = (IFee) ServerApplication.NewComponent("Welririx.CDR.Fee", null, this.CurrentUser);
 					if(fee != null) 
-						CompList.Add( (IComponent)fee , m_OldFee);
+						CompList.Add( fee , m_OldFee);
 				}
 
 				if(CompList.GetByID(m_UnpaindFees) == null)
 				{
-					IFeeCollection unpaidFees = (IFeeCollection) ServerApplication.NewComponent("Welririx.CDR.FeeCollection", (IComponent)null, this.CurrentUser);
+					IFeeCollection unpaidFees = (IFeeCollection) ServerApplication.NewComponent("Welririx.CDR.FeeCollection", null, this.CurrentUser);
 					if(unpaidFees != null) 
-						CompList.Add((IComponent)unpaidFees, m_UnpaindFees);
+						CompList.Add(unpaidFees, m_UnpaindFees);
 				}
 
 
@@ -915,7 +913,7 @@ namespace Welririx.CDR.TradeLicense {
 			{
 				if( theFee.Value != 0 && theFee.Quantity != 0 )
 				{
-					theFee.TotalAmount = theFee.Value * (decimal)theFee.Quantity;				
+					theFee.TotalAmount = theFee.Value * theFee.Quantity;				
 					theFee.TotalAmount = Math.Round( theFee.TotalAmount, 2 ) ;
 				}
 				else

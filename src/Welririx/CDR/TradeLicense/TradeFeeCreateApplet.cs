@@ -52,8 +52,7 @@ namespace Welririx.CDR.TradeLicense
 
         protected override Result RetrieveStateSettings()
         {
-            Result result = base.RetrieveStateSettings();
-            return result;
+            return base.RetrieveStateSettings();
         }
 
         protected override void SaveStateSettings(bool final)
@@ -457,11 +456,11 @@ namespace Welririx.CDR.TradeLicense
                                     String feeGroup = cell.Value.ToString();
                                     if (feeGroup != null)
                                     {
-                                        String feeGroupCode = (String)GetStateValue("FeeGroupID");
+                                        String feeGroupControlId = (String)GetStateValue("FeeGroupID");
                                       
-                                        if (feeGroupCode.Length > 0)
+                                        if (feeGroupControlId.Length > 0)
                                         {
-                                            SetControlValue(feeGroupCode, feeGroup);
+                                            SetControlValue(feeGroupControlId, feeGroup);
                                         }
                                     }
                                 }
@@ -563,7 +562,7 @@ namespace Welririx.CDR.TradeLicense
             {
                 if (fee.Value != 0 && fee.Quantity != 0)
                 {
-                    fee.TotalAmount = fee.Value * (decimal)fee.Quantity;
+                    fee.TotalAmount = fee.Value * fee.Quantity;
                     fee.TotalAmount = Math.Round(fee.TotalAmount, 2);
                 }
                 else
@@ -602,7 +601,7 @@ namespace Welririx.CDR.TradeLicense
 
                     if (result.IsSuccess)
                     {
-                        decimal amount = fee.Value * (decimal)fee.Quantity;
+                        decimal amount = fee.Value * fee.Quantity;
                         if (Math.Round(amount, 2) != fee.TotalAmount)
                         {
                             if (fee.FeeTypeVersion.UseMinimumFeeAmount && amount < fee.FeeTypeVersion.MinimumFeeAmount)

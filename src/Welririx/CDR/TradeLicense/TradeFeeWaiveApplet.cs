@@ -45,8 +45,7 @@ namespace Welririx.CDR.TradeLicense
         #region State Settings
         protected override Result RetrieveStateSettings()
         {
-            Result l_oResult = base.RetrieveStateSettings();
-            return l_oResult;
+            return base.RetrieveStateSettings();
         }
 
         protected override void SaveStateSettings(bool final)
@@ -124,19 +123,19 @@ namespace Welririx.CDR.TradeLicense
 
                     if (l_gsGridState != null && l_gsGridState != null)
                     {
-                        GridColumn l_gcTempCol = null;
+                        GridColumn l_gcPenaltyCol = null;
                         foreach (GridColumn l_gcCol in l_gsGridState.Columns)
                         {
                             if (l_gcCol.InternalColumnID == "TotalUnpaidPenaltyAmount")
                             {
-                                l_gcTempCol = l_gcCol;
+                                l_gcPenaltyCol = l_gcCol;
                                 break;
                             }
                         }
 
-                        if (l_gcTempCol != null)
+                        if (l_gcPenaltyCol != null)
                         {
-                            l_gsGridState.Columns.Remove(l_gcTempCol);
+                            l_gsGridState.Columns.Remove(l_gcPenaltyCol);
                         }
                     }
                 }
@@ -151,15 +150,15 @@ namespace Welririx.CDR.TradeLicense
                     string[] l_sTrdStatCod = new string[] { "CDR", "Trade License", "Status Codes", "License",
                                             "View License", "View Fees", "Hide Fees", "Status", l_oTrd.TradeStatus.Code };  // Access check for status code
 
-                    bool l_bIsFound = CurrentUser.HasAccess(l_sLicTyp) && CurrentUser.HasAccess(l_sTrdStatCod);
+                    bool l_bHasHideAccess = CurrentUser.HasAccess(l_sLicTyp) && CurrentUser.HasAccess(l_sTrdStatCod);
 
                     CheckBox l_ckHideInAppli = FindControl<CheckBox>("cbHideInApplication");
                     if (l_ckHideInAppli != null)
                     {
-                        l_ckHideInAppli.Visible = l_bIsFound;
+                        l_ckHideInAppli.Visible = l_bHasHideAccess;
                     }
 
-                    IsHideInApplCheckBoxVisible = l_bIsFound; // Value of IsHideInApplCheckBoxVisible 
+                    IsHideInApplCheckBoxVisible = l_bHasHideAccess; // Value of IsHideInApplCheckBoxVisible 
                 }
             }
 
