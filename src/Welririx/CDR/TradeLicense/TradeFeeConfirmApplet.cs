@@ -39,8 +39,7 @@ namespace Welririx.CDR.TradeLicense
     /// <returns>Result</returns>
     protected override Welririx.Core.Result RetrieveStateSettings()
     {
-      Result _result = base.RetrieveStateSettings();
-      return _result;
+      return base.RetrieveStateSettings();
     }
 
     /// <summary>
@@ -348,13 +347,13 @@ namespace Welririx.CDR.TradeLicense
 			string sDecID = "";
 			string sKey = "";
 
-			System.Collections.IDictionaryEnumerator ErrorEnumerator = VContext.ControlValues.GetEnumerator();
+			System.Collections.IDictionaryEnumerator ControlValueEnumerator = VContext.ControlValues.GetEnumerator();
 
-			if (ErrorEnumerator != null) 
+			if (ControlValueEnumerator != null) 
 			{
-				while (ErrorEnumerator.MoveNext()) 
+				while (ControlValueEnumerator.MoveNext()) 
 				{
-					sKey = ErrorEnumerator.Key.ToString();
+					sKey = ControlValueEnumerator.Key.ToString();
 					if (sKey.EndsWith(sID))
 					{
 						sDecID = sKey;

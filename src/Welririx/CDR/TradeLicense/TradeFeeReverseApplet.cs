@@ -30,8 +30,7 @@ namespace Welririx.CDR.TradeLicense
 
 		protected override Result RetrieveStateSettings()
 		{
-			Result result = base.RetrieveStateSettings();
-			return result;
+			return base.RetrieveStateSettings();
 		}
 	
 		protected override void SaveStateSettings(bool final)
@@ -193,11 +192,8 @@ namespace Welririx.CDR.TradeLicense
 
 		public Result OnFeeReverseClose()
 		{
-			Result result = Result.Success;
 			CompList.Clear();
-			result = CloseView (true);			
-
-			return result;
+			return CloseView (true);
 		}
 
 		public void OnFeeReversePrevious()
@@ -325,14 +321,14 @@ namespace Welririx.CDR.TradeLicense
 			
 			string sName = "gFeeReverseGrid";
 			
-			Grid objBase = (Grid)FindControl (sName);	
-			if (objBase != null)
+			Grid grid = (Grid)FindControl (sName);	
+			if (grid != null)
 			{			
 				if ( dsFeePaymentData.Tables.Count > 0 )
 				{
 					DataTablePager dtPayment = dsFeePaymentData.Tables[0];					
 					
-					objBase.AddData ((object)dtPayment);
+					grid.AddData (dtPayment);
 				}
 			}
 			else
@@ -343,7 +339,7 @@ namespace Welririx.CDR.TradeLicense
 					if (dsFeePaymentData.Tables.Count > 0)
 					{
 						DataTablePager dtPayment = dsFeePaymentData.Tables[0];
-						gsState.AddData((object)dtPayment);
+						gsState.AddData(dtPayment);
 					}
 				}				
 			}

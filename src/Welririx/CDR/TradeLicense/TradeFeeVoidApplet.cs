@@ -25,8 +25,7 @@ namespace Welririx.CDR.TradeLicense
 
 		protected override Result RetrieveStateSettings()
 		{
-			Result result = base.RetrieveStateSettings();
-			return result;
+			return base.RetrieveStateSettings();
 		}
 	
 		protected override void SaveStateSettings(bool final)
@@ -158,7 +157,7 @@ namespace Welririx.CDR.TradeLicense
 								{	
 									if (theCell.Column.Bind.CompareTo ("FeePayment.PaymentKey") == 0)
 									{
-										nPaymentKey = int.Parse(((object)theCell.Value).ToString());
+										nPaymentKey = int.Parse(theCell.Value.ToString());
 									}
 								}
 							}
@@ -182,14 +181,14 @@ namespace Welririx.CDR.TradeLicense
 			
 			string sName = "gFeeVoidGrid";
 			
-			Grid objBase = (Grid)FindControl (sName);	
-			if (objBase != null)
+			Grid grid = (Grid)FindControl (sName);	
+			if (grid != null)
 			{			
 				if ( dsFeePaymentData.Tables.Count > 0 )
 				{
 					DataTablePager dtPayment = dsFeePaymentData.Tables[0];					
 					
-					objBase.AddData ((object)dtPayment);
+					grid.AddData (dtPayment);
 				}
 			}
 			else
@@ -200,7 +199,7 @@ namespace Welririx.CDR.TradeLicense
 					if (dsFeePaymentData.Tables.Count > 0)
 					{
 						DataTablePager dtPayment = dsFeePaymentData.Tables[0];
-						gsState.AddData((object)dtPayment);
+						gsState.AddData(dtPayment);
 					}
 				}				
 			}
