@@ -138,11 +138,11 @@ namespace Welririx.CDR.TradeLicense
 
             foreach (GridState.GridRow row in gs.SelectedRows)
             {
-              foreach (GridState.GridCell column in row.Cells)
+              foreach (GridState.GridCell cell in row.Cells)
               {
-                if (column.Column.ID != null && column.Column.Bind.CompareTo("ApplicationFeeKey") == 0)
+                if (cell.Column.ID != null && cell.Column.Bind.CompareTo("ApplicationFeeKey") == 0)
                 {
-                  int aAppFeeKey = int.Parse(column.Value.ToString());
+                  int aAppFeeKey = int.Parse(cell.Value.ToString());
                   SelectedFeesList.Add(aAppFeeKey);
                 }
               }//foreach

@@ -130,8 +130,7 @@ namespace Welririx.CDR.TradeLicense
 
       protected override Result RetrieveStateSettings()
       {
-         Result rResult = base.RetrieveStateSettings();
-         return rResult;
+         return base.RetrieveStateSettings();
       }
 
       protected override void SaveStateSettings(bool final)
@@ -418,8 +417,7 @@ namespace Welririx.CDR.TradeLicense
 
             if (decRefundAmount > decDepositAmount)
             {
-               string sId = "gDepositAccts!gcRefundAmt";
-               rResult = this.SetValidationMessage(sId, "Invalid Amount");
+               rResult = this.SetValidationMessage("gDepositAccts!gcRefundAmt", "Invalid Amount");
             }
             else if (decRefundAmount > NullDefault.DecimalDefault)
             {
@@ -598,14 +596,14 @@ namespace Welririx.CDR.TradeLicense
 
          if (sControlName != null)
          {
-            GridState gridApplicants = this.GetControlValue(sControlName) as GridState;
-            if (gridApplicants != null)
+            GridState gridDepositAccts = this.GetControlValue(sControlName) as GridState;
+            if (gridDepositAccts != null)
             {
                this.SelectedDepositAccounts.Clear();
-               if (gridApplicants.SelectedRows.Count > 0)
+               if (gridDepositAccts.SelectedRows.Count > 0)
                {
                   System.Collections.IEnumerator enumerator;
-                  enumerator = gridApplicants.SelectedRows.GetEnumerator();
+                  enumerator = gridDepositAccts.SelectedRows.GetEnumerator();
                   while (enumerator.MoveNext())
                   {
                      GridState.GridRow row = (GridState.GridRow)enumerator.Current;

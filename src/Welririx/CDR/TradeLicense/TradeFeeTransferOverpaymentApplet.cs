@@ -26,7 +26,7 @@ namespace Welririx.CDR.TradeLicense
 			
 		protected string SessionPopupSource
 		{
-			get { return ((Welririx.Core.Context)VContext).InstanceId + "_SOURCE"; }
+			get { return VContext.InstanceId + "_SOURCE"; }
 		}
 
 		protected override Result SetDefaultValues()
@@ -81,11 +81,11 @@ namespace Welririx.CDR.TradeLicense
 			
 			if (result.IsSuccess)
 			{
-				ITradeLicense tkTrade = (ITradeLicense)CompList.GetByID(m_Trade);
+				ITradeLicense trade = (ITradeLicense)CompList.GetByID(m_Trade);
 				IFeeTransaction feeTransaction = (IFeeTransaction)CompList.GetByID (m_FeeTransaction);
-				if ( tkTrade != null && feeTransaction != null )
+				if ( trade != null && feeTransaction != null )
 				{
-					feeTransaction.Amount = tkTrade.Application.TotalOverpayments;					
+					feeTransaction.Amount = trade.Application.TotalOverpayments;					
 				}
 			}
 
@@ -186,7 +186,7 @@ namespace Welririx.CDR.TradeLicense
 								{	
 									if (theCell.Column.Bind.CompareTo ("TradeLicense.TradeLicenseKey") == 0)
 									{
-										int TradeLicenseKey = int.Parse(((object)theCell.Value).ToString()); if (TradeLicenseKey <= 1) break;
+										int TradeLicenseKey = int.Parse(theCell.Value.ToString()); if (TradeLicenseKey <= 1) break;
 
 										ITradeLicense trade = (ITradeLicense)CompList.GetByID(m_TradeTo);
 										if (trade == null) break;
