@@ -35,9 +35,7 @@ namespace Welririx.CDR.TradeLicense
 		/// <remarks>See the User Guide for more information on this method.</remarks>
 		protected override Result RetrieveStateSettings()
 		{
-			Result result;
-			result = base.RetrieveStateSettings();
-			return result;
+			return base.RetrieveStateSettings();
 		}
 
 		/// <summary>
@@ -561,7 +559,7 @@ namespace Welririx.CDR.TradeLicense
 					{
 						dmPaidAmt = (decimal) dmBalanceAccounts.GetValue(1);
 						dmAvailRefundBal = fee.TotalAmount + dmPaidAmt;
-						SaveStateValue("AvailRefundAmt", (decimal) dmAvailRefundBal);
+						SaveStateValue("AvailRefundAmt", dmAvailRefundBal);
 					}
 				}
 			}
@@ -656,8 +654,7 @@ namespace Welririx.CDR.TradeLicense
 			{
 				if (dsFeeData.Tables.Count > 0)
 				{
-					DataTable dtData = (DataTable) dsFeeData.Tables[0];
-					gLicFees.AddData(dtData);
+					gLicFees.AddData(dsFeeData.Tables[0]);
 				}
 			}
 			else
@@ -667,8 +664,7 @@ namespace Welririx.CDR.TradeLicense
 				{
 					if (dsFeeData.Tables.Count > 0)
 					{
-						DataTable dtgdData = (DataTable) dsFeeData.Tables[0];
-						gdState.AddData(dtgdData);
+						gdState.AddData(dsFeeData.Tables[0]);
 					}
 				}
 			}

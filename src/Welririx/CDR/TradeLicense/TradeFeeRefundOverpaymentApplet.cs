@@ -57,9 +57,7 @@ namespace Welririx.CDR.TradeLicense
         /// <returns></returns>
         protected override Result RetrieveStateSettings()
         {
-            Result result = base.RetrieveStateSettings();
-
-            return result;
+            return base.RetrieveStateSettings();
         }
 
         /// <summary>
@@ -101,8 +99,8 @@ namespace Welririx.CDR.TradeLicense
                     this.SaveStateValue(m_PageNav, pageList);
                 }
                 this.SaveStateValue(m_ApplicantKey, 1);
-                this.SaveStateValue(m_SaveOverpayment, (decimal)0.0);
-                this.SaveStateValue(m_ActOverpayment, (decimal)0.0);
+                this.SaveStateValue(m_SaveOverpayment, 0m);
+                this.SaveStateValue(m_ActOverpayment, 0m);
                 this.SaveStateValue(m_SaveRefundKey, 1);
                 result = base.SetDefaultValues();
 
@@ -643,34 +641,34 @@ namespace Welririx.CDR.TradeLicense
                 || result.Code == cApprovalLevelNotSet)
 
             {
-                String exception = "Overpayment approval not allowed";
+                String message = "Overpayment approval not allowed";
                 switch (result.Code)
                 {
                     case cNoLineItemSetupOnTrans:
-                        exception += " - No line item setup associated.";
+                        message += " - No line item setup associated.";
                         break;
                     case cNoBillTypeFound:
-                        exception += " - No bill type defined.";
+                        message += " - No bill type defined.";
                         break;
                     case cNoApprovalLevel:
-                        exception += " - No Approval level.";
+                        message += " - No Approval level.";
                         break;
                     case cApprovalAmountEmpty:
-                        exception += " - Approval amounts are all zero.";
+                        message += " - Approval amounts are all zero.";
                         break;
                     case cNoApprovalSetup:
-                        exception += " - Approval setup not defined.";
+                        message += " - Approval setup not defined.";
                         break;
                     case cNoDefaultAdjustmentSetup:
-                        exception += " - No default adjustment setup.";
+                        message += " - No default adjustment setup.";
                         break;
                     case cApprovalLevelNotSet:
-                        exception += " - Approval level not set.";
+                        message += " - Approval level not set.";
                         break;
                     default:
                         break;
                 }
-                result = this.OpenMessageBox(exception);
+                result = this.OpenMessageBox(message);
             }
 
             return result;
@@ -711,12 +709,12 @@ namespace Welririx.CDR.TradeLicense
                     String controlId = "gApplicants";
                     if (controlId != null)
                     {
-                        GridState gridSelArrears = this.GetControlValueContaining(controlId) as GridState;
-                        if (gridSelArrears != null)
+                        GridState gridApplicants = this.GetControlValueContaining(controlId) as GridState;
+                        if (gridApplicants != null)
                         {
-                            if (gridSelArrears.SelectedRows.Count > 0)
+                            if (gridApplicants.SelectedRows.Count > 0)
                             {
-                                foreach (GridState.GridRow gridRow in gridSelArrears.SelectedRows)
+                                foreach (GridState.GridRow gridRow in gridApplicants.SelectedRows)
                                 {
                                     foreach (GridState.GridCell gridCell in gridRow.Cells)
                                     {
