@@ -17,17 +17,17 @@ namespace TradeLicense.Tests
 
         private IFee SelectedFee { get { return (IFee)Applet.ResolveBind("Fee"); } }
 
-        private void ToDetail(int license, int feeKey)
+        private void ToDetail(int licenseKey, int feeKey)
         {
-            Start("TradeFeeRefundApplet", license, "gFeeRefundGrid");
+            Start("TradeFeeRefundApplet", licenseKey, "gFeeRefundGrid");
             Select(Grid("gFeeRefundGrid"), feeKey);
             Host.Run("OnFeeRefundGridNext");
         }
 
         /// <summary>Takes a fee of a licence to the supervisor page, to be refunded by the amount given.</summary>
-        private void ToSupervisor(int license, int feeKey, decimal amount)
+        private void ToSupervisor(int licenseKey, int feeKey, decimal amount)
         {
-            ToDetail(license, feeKey);
+            ToDetail(licenseKey, feeKey);
             SelectedFee.TotalAmount = amount;
             Host.Run("OnFeeRefundDetailNext");
             Assert.EndsWith("TradeFeeRefundSupervisor.aspx", Applet.CurrentView);

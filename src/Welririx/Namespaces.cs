@@ -18,10 +18,8 @@ namespace Welririx.Core.Server.Locking { }
 namespace Welririx.Core.Util { }
 namespace Welririx.Search { }
 namespace Welririx.Search.WebUI { }
-namespace Welririx.UI { }
 namespace Welririx.UI.Web.Events { }
 namespace Welririx.UI.Web.Reporting { }
-namespace Welririx.UI.Web.Search { }
 namespace Welririx.UI.Web.Util { }
 namespace Welririx.UI.Web.View { }
 namespace Welririx.Utility { }

@@ -514,7 +514,7 @@ namespace Welririx.UI.Web
       {
         ChildVisualApplet closed = m_Applets.Pop();
         closed.DoSaveStateSettings(true);
-        m_Closed.AddRange(closed.Messages);
+        m_ClosedMessages.AddRange(closed.Messages);
         LastCloseResult = closed.CloseResult;
         if (Applet != null && closed.CloseCallback != null)
         {
@@ -550,12 +550,12 @@ namespace Welririx.UI.Web
     {
       var messages = m_Applets.Reverse().SelectMany(a => a.Messages).ToList();
       foreach (ChildVisualApplet a in m_Applets) a.Messages.Clear();
-      messages.AddRange(m_Closed);
-      m_Closed.Clear();
+      messages.AddRange(m_ClosedMessages);
+      m_ClosedMessages.Clear();
       return messages;
     }
 
-    private readonly List<string> m_Closed = new List<string>();
+    private readonly List<string> m_ClosedMessages = new List<string>();
 
     /// <summary>Calls an applet method by name, with the arguments given.</summary>
     public static Result Invoke(object target, string method, params object[] args)
@@ -578,8 +578,7 @@ namespace Welririx.UI.Web
         call = ps.Select((p, i) => i < args.Length ? args[i] : (p.HasDefaultValue ? p.DefaultValue : null)).ToArray();
       try
       {
-        object ret = m.Invoke(target, call);
-        return ret as Result ?? Result.Success;
+        return m.Invoke(target, call) as Result ?? Result.Success;
       }
       catch (TargetInvocationException ex)
       {
