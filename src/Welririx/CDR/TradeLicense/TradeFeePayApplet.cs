@@ -360,7 +360,7 @@ namespace Welririx.CDR.TradeLicense
                         if (sAction.CompareTo("AddPayment") == 0)
                         {
                             // Set amount now if balance is negative or existing payment methods have no required fields
-                            decimal dBalanceAmt = new decimal(0, 0, 0, false, 1);
+                            decimal dBalanceAmt = 0.0m;
                             dBalanceAmt = (decimal)GetStateValue(m_BalanceAmt);
                             if (dBalanceAmt > 0m)
                             {
@@ -388,7 +388,7 @@ namespace Welririx.CDR.TradeLicense
                         if (action.CompareTo("AddPayment") == 0)
                         {
                             // Set amount now if balance is negative or existing payment methods have no required fields
-                            decimal dBalanceAmt = new decimal(0, 0, 0, false, 1);
+                            decimal dBalanceAmt = 0.0m;
                             dBalanceAmt = (decimal)GetStateValue(m_BalanceAmt);
                             if (dBalanceAmt > 0m)
                             {
@@ -407,10 +407,10 @@ namespace Welririx.CDR.TradeLicense
                 }
                 else if (sPage.CompareTo("TradeFeePayConfirmMessage.aspx") == 0)
                 {
-                    decimal dSelectedTotal = new decimal(0, 0, 0, false, 1);
+                    decimal dSelectedTotal = 0.0m;
                     dSelectedTotal = (decimal)GetStateValue(m_BalanceAmt);
                     var objPayConfirmLink = (TextButton)FindControl("tbTradeFeePayConfirm");
-                    if (dSelectedTotal < new decimal(0, 0, 0, false, 1))
+                    if (dSelectedTotal < 0.0m)
                     {
                         if (objPayConfirmLink is object)
                         {
@@ -419,7 +419,7 @@ namespace Welririx.CDR.TradeLicense
                             objPayConfirmLink.Font.Underline = false;
                         }
                     }
-                    else if (dSelectedTotal > new decimal(5, 0, 0, false, 3))
+                    else if (dSelectedTotal > 0.005m)
                     {
                         if (objPayConfirmLink is object)
                         {
@@ -1515,7 +1515,7 @@ namespace Welririx.CDR.TradeLicense
         {
             Result result = Result.Success;
 
-            decimal dTotalPayment = new decimal(0, 0, 0, false, 1);
+            decimal dTotalPayment = 0.0m;
             string sConfirmMessage = null;
             var fees = this.m_AllSelectedFeesList.ToList().OfType<IFee>();
             var selectedAccountCount = fees.Select(x => x.AccountKey).Distinct().Count();
@@ -1547,12 +1547,12 @@ namespace Welririx.CDR.TradeLicense
                 }
 
                 dTotalPayment = (decimal)GetStateValue(m_BalanceAmt);
-                if (this.m_AllPaymentList.Count > 0 && dTotalPayment < new decimal(0, 0, 0, false, 1) && this.m_TotalSelectedFees != new decimal(0, 0, 0, false, 1))
+                if (this.m_AllPaymentList.Count > 0 && dTotalPayment < 0.0m && this.m_TotalSelectedFees != 0.0m)
                 {
                     sConfirmMessage = this.LoadLocalString("PayConfirmOverPriorBillingAccount", priorBillingAccount.Number);
                 }
                 // check if payment amount is under selected amounts
-                else if (this.m_AllPaymentList.Count > 0 && dTotalPayment > new decimal(5, 0, 0, false, 3) && this.m_TotalSelectedFees != new decimal(0, 0, 0, false, 1))
+                else if (this.m_AllPaymentList.Count > 0 && dTotalPayment > 0.005m && this.m_TotalSelectedFees != 0.0m)
                 {
                     sConfirmMessage = this.LoadLocalString("PayConfirmUnderPriorBillingAccount", priorBillingAccount.Number);
                 }
@@ -1565,19 +1565,19 @@ namespace Welririx.CDR.TradeLicense
             {
                 // case: payment not required and overpayment exists
                 var cmpTradeLicense = (ITradeLicense)this.CompList.GetByID(m_APTRADE);
-                var dOverPayment = new decimal(0, 0, 0, false, 1);
+                var dOverPayment = 0.0m;
                 cmpTradeLicense.Application.GetOverpaymentBalance(ref dOverPayment, Welririx.CDR.CDRProductFamily.TradeLicense);
-                if (this.m_AllPaymentList.Count == 0 && this.m_TotalSelectedFees != new decimal(0, 0, 0, false, 1) && dOverPayment != new decimal(0, 0, 0, false, 1))
+                if (this.m_AllPaymentList.Count == 0 && this.m_TotalSelectedFees != 0.0m && dOverPayment != 0.0m)
                 {
                     return this.OpenMessageBox(this.LoadLocalString("PaymentRequiredNotOnlyOverpayment"));
                 }
 
                 dTotalPayment = (decimal)GetStateValue(m_BalanceAmt);
-                if (this.m_AllPaymentList.Count > 0 && dTotalPayment < new decimal(0, 0, 0, false, 1) && this.m_TotalSelectedFees != new decimal(0, 0, 0, false, 1))
+                if (this.m_AllPaymentList.Count > 0 && dTotalPayment < 0.0m && this.m_TotalSelectedFees != 0.0m)
                 {
                     sConfirmMessage = this.LoadLocalString("PayConfirmOver");
                 }
-                else if (this.m_AllPaymentList.Count > 0 && dTotalPayment > new decimal(5, 0, 0, false, 3) && this.m_TotalSelectedFees != new decimal(0, 0, 0, false, 1))
+                else if (this.m_AllPaymentList.Count > 0 && dTotalPayment > 0.005m && this.m_TotalSelectedFees != 0.0m)
                 {
                     sConfirmMessage = this.LoadLocalString("PayConfirmUnder");
                 }
@@ -1711,7 +1711,7 @@ namespace Welririx.CDR.TradeLicense
         private Result SaveRegularPayments()
         {
             Result result = Result.Success;
-            decimal dOverPayment = new decimal(0, 0, 0, false, 1);
+            decimal dOverPayment = 0.0m;
             var saveregularpayment = true;
             bool bDiscount = (bool)GetStateValue(m_DiscountCheck);
             string strContactType = (string)GetStateValue(m_ContactType);
@@ -1738,14 +1738,14 @@ namespace Welririx.CDR.TradeLicense
                     }
                 }
 
-                if (m_AllPaymentList.Count > 0 || dOverPayment != new decimal(0, 0, 0, false, 1) || bDiscount == true)
+                if (m_AllPaymentList.Count > 0 || dOverPayment != 0.0m || bDiscount == true)
                 {
                     if (m_AllSelectedFeesList.Count > 0)
                     {
                         result = objTradeLicense.ApplyRegularPayments(objContact, objApplicant, this.m_AllPaymentList, this.m_AllSelectedFeesList, objSA);
                     }
                 }
-                else if (m_TotalSelectedFees > new decimal(0, 0, 0, false, 1) && m_AllSelectedFeesList.Count > 0)
+                else if (m_TotalSelectedFees > 0.0m && m_AllSelectedFeesList.Count > 0)
                 {
                     OpenMessageBox("There are no payments entered");
                     saveregularpayment = false;
@@ -1754,7 +1754,7 @@ namespace Welririx.CDR.TradeLicense
 
                 if (result.IsSuccess)
                 {
-                    if (saveregularpayment == true && m_AllAtCostFeesList.Count > 0 && objTradeLicense.Application.TotalDeposits != new decimal(0, 0, 0, false, 1))
+                    if (saveregularpayment == true && m_AllAtCostFeesList.Count > 0 && objTradeLicense.Application.TotalDeposits != 0.0m)
                     {
                         result = objTradeLicense.PaySelectedAtCostFees(objContact, objApplicant, this.m_AllAtCostFeesList);
                     }
@@ -1772,7 +1772,7 @@ namespace Welririx.CDR.TradeLicense
         {
             Result result = Result.Success;
 
-            decimal dTotalPayment = new decimal(0, 0, 0, false, 1);
+            decimal dTotalPayment = 0.0m;
             ITradeLicense cmpTradeLicense = (ITradeLicense)CompList.GetByID(m_APTRADE);
             if (this.m_AllSelectedFeesList.Count > 0 || m_AllAtCostFeesList.Count > 0)
             {
@@ -1793,8 +1793,8 @@ namespace Welririx.CDR.TradeLicense
                         dTotalPayment = (decimal)GetStateValue(m_BalanceAmt);
 
                         // Pay Confirm Logic updates for Atcost fees
-                        if ((dTotalPayment == new decimal(0, 0, 0, false, 1) && m_TotalSelectedFees != new decimal(0, 0, 0, false, 1))
-                              || (m_TotalSelectedAtCostFees != new decimal(0, 0, 0, false, 1) && cmpTradeLicense.Application.TotalDeposits > new decimal(0, 0, 0, false, 1)))
+                        if ((dTotalPayment == 0.0m && m_TotalSelectedFees != 0.0m)
+                              || (m_TotalSelectedAtCostFees != 0.0m && cmpTradeLicense.Application.TotalDeposits > 0.0m))
                         {
                             if (!CheckEscrowPaymentApproval())
                             {
@@ -1805,7 +1805,7 @@ namespace Welririx.CDR.TradeLicense
                                 result = this.OpenSupervisorApprovalWindow();
                             }
                         }
-                        else if (m_TotalSelectedAtCostFees != new decimal(0, 0, 0, false, 1) && cmpTradeLicense.Application.TotalDeposits == new decimal(0, 0, 0, false, 1))
+                        else if (m_TotalSelectedAtCostFees != 0.0m && cmpTradeLicense.Application.TotalDeposits == 0.0m)
                         {
                             OpenMessageBox("No deposit balance available. Cannot pay atcost fees");
                         }
@@ -1814,11 +1814,11 @@ namespace Welririx.CDR.TradeLicense
                             string strTemp = null;
                             if (ServerApplication.Strings is object)
                             {
-                                if (dTotalPayment < new decimal(0, 0, 0, false, 1))
+                                if (dTotalPayment < 0.0m)
                                 {
                                     result = ServerApplication.Strings.LoadLocalString(ref strTemp, this, "PayConfirmOver");
                                 }
-                                else if (dTotalPayment > new decimal(5, 0, 0, false, 3))
+                                else if (dTotalPayment > 0.005m)
                                 {
                                     result = ServerApplication.Strings.LoadLocalString(ref strTemp, this, "PayConfirmUnder");
                                 }
@@ -2015,8 +2015,8 @@ namespace Welririx.CDR.TradeLicense
         {
             Result result = Result.Success;
             bool bOverpayment = false;
-            decimal dTotalEscrowAmount = new decimal(0, 0, 0, false, 1);
-            decimal dTotalOverPayment = new decimal(0, 0, 0, false, 1);
+            decimal dTotalEscrowAmount = 0.0m;
+            decimal dTotalOverPayment = 0.0m;
             ComponentList componentList = (ComponentList)GetStateValue(m_AllPayments);
             ITradeLicense objTradeLicense = (ITradeLicense)CompList.GetByID(m_APTRADE);
             objTradeLicense.Application.GetOverpaymentBalance(ref dTotalOverPayment, CDRProductFamily.TradeLicense);
@@ -2400,7 +2400,7 @@ namespace Welririx.CDR.TradeLicense
                     {
                         m_AllSelectedFeesList.Clear();
                         m_AllSrcBudgetFeesList.Clear();
-                        m_TotalSelectedFees = new decimal(0, 0, 0, false, 1);
+                        m_TotalSelectedFees = 0.0m;
 
                         // get at least a single row that has been selected
                         if (GrdState.SelectedRows.Count > 0)
@@ -2448,7 +2448,7 @@ namespace Welririx.CDR.TradeLicense
             {
                 m_AllSelectedFeesList.Clear();
                 m_AllSrcBudgetFeesList.Clear();
-                m_TotalSelectedFees = new decimal(0, 0, 0, false, 1);
+                m_TotalSelectedFees = 0.0m;
 
                 // get at least a single row that has been selected
                 if (grid.SelectedRows.Count > 0)
@@ -2574,7 +2574,7 @@ namespace Welririx.CDR.TradeLicense
                                 }
                                 objFee.TotalAmount = (decimal)arryBalances.GetValue(4); //if we dont need to render total column then this will be just fee.TotalAmount
 
-                                if (objFee.TotalAmount < new decimal(0, 0, 0, false, 1))
+                                if (objFee.TotalAmount < 0.0m)
                                 {
                                     this.SaveStateValue(m_DiscountCheck, true);
                                 }
@@ -2595,7 +2595,7 @@ namespace Welririx.CDR.TradeLicense
         {
             Result result = Result.Success;
 
-            dmTotalSrcBgtFees = new decimal(0, 0, 0, false, 1);
+            dmTotalSrcBgtFees = 0.0m;
 
             if (m_SrcBgtNoHashTable.Count > 0)
             {
@@ -2942,7 +2942,7 @@ namespace Welririx.CDR.TradeLicense
         /// <param name="dmTotalAmount">The dm total amount.</param>
         private void GetFeePaymentTotalAmount(out decimal dmTotalAmount)
         {
-            dmTotalAmount = new decimal(0, 0, 0, false, 1);
+            dmTotalAmount = 0.0m;
 
             if (m_AllPaymentList is object && m_AllPaymentList.Count > 0)
             {
@@ -2986,10 +2986,10 @@ namespace Welririx.CDR.TradeLicense
         /// </summary>
         private void SetTotalFields()
         {
-            decimal dmOverPayment = new decimal(0, 0, 0, false, 1);
-            decimal dmAmountsOwed = new decimal(0, 0, 0, false, 1);
-            decimal dmTotalPayment = new decimal(0, 0, 0, false, 1);
-            decimal dmBalance = new decimal(0, 0, 0, false, 1);
+            decimal dmOverPayment = 0.0m;
+            decimal dmAmountsOwed = 0.0m;
+            decimal dmTotalPayment = 0.0m;
+            decimal dmBalance = 0.0m;
 
             this.GetFeePaymentTotalAmount(out dmTotalPayment);
             this.SetControlValue("ebTotalSelectedFees", this.m_TotalSelectedFees.ToString());
@@ -3015,9 +3015,9 @@ namespace Welririx.CDR.TradeLicense
                     }
 
                     objApp.GetOverpaymentBalance(ref dmOverPayment, Welririx.CDR.CDRProductFamily.TradeLicense);
-                    if (dmOverPayment != new decimal(0, 0, 0, false, 1))
+                    if (dmOverPayment != 0.0m)
                     {
-                        decimal dmOvrPaymntValue = new decimal(0, 0, 0, false, 1);
+                        decimal dmOvrPaymntValue = 0.0m;
                         dmOvrPaymntValue = dmOverPayment * -1m;
 
                         if (this.m_TotalSelectedFees <= dmOvrPaymntValue)
@@ -3149,7 +3149,7 @@ namespace Welririx.CDR.TradeLicense
                 if (GrdState is object)
                 {
                     m_AllAtCostFeesList.Clear();
-                    m_TotalSelectedAtCostFees = new decimal(0, 0, 0, false, 1);
+                    m_TotalSelectedAtCostFees = 0.0m;
 
                     if (GrdState.SelectedRows.Count > 0)
                     {
