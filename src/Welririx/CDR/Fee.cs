@@ -222,11 +222,12 @@ namespace Welririx.CDR
                     changed = true;
                 }
             };
+            Func<IFee, string> statusCode = fee => fee.IsWaived ? "W" : fee.FeeStatus == FeeStatus.Invoiced ? "I" : "U";
             save("Quantity", Quantity, oldFee.Quantity);
             save("Value", Value, oldFee.Value);
             save("TotalAmount", TotalAmount, oldFee.TotalAmount);
             save("IsWaived", IsWaived, oldFee.IsWaived);
-            save("FeeStatus", IsWaived ? "W" : FeeStatus == FeeStatus.Invoiced ? "I" : "U", oldFee.IsWaived ? "W" : oldFee.FeeStatus == FeeStatus.Invoiced ? "I" : "U");
+            save("FeeStatus", statusCode(this), statusCode(oldFee));
             save("IsHidden", IsHiddenInApplication, oldFee.IsHiddenInApplication);
             save("IsLiened", IsBillLiened, oldFee.IsBillLiened);
             save("Comments", Comments ?? "", oldFee.Comments ?? "");

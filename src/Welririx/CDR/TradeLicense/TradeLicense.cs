@@ -474,9 +474,10 @@ namespace Welririx.CDR.TradeLicense
         /// </summary>
         public Result TransferOverPayments(ITradeLicense target, IFeeTransaction transaction)
         {
-            if (transaction.Amount <= 0m || transaction.Amount > Application.TotalOverpayments)
+            Result amountCheck = OverpaymentAmountCheck(transaction);
+            if (amountCheck.HasFailed)
             {
-                return new Result(this, 2291013, ResultSeverity.Error, "The amount is not above zero or is more than the overpayment credit.");
+                return amountCheck;
             }
             if (target.LoadByKey().IsNoDataFound)
             {
@@ -521,14 +522,27 @@ namespace Welririx.CDR.TradeLicense
         }
 
         /// <summary>
+        /// The amount taken out of overpayment credit, if it is above zero and within the credit
+        /// </summary>
+        private Result OverpaymentAmountCheck(IFeeTransaction transaction)
+        {
+            if (transaction.Amount <= 0m || transaction.Amount > Application.TotalOverpayments)
+            {
+                return new Result(this, 2291013, ResultSeverity.Error, "The amount is not above zero or is more than the overpayment credit.");
+            }
+            return Result.Success;
+        }
+
+        /// <summary>
         /// Pays overpayment credit back to the payee's contact: the credit is lowered by the amount, which must be above
         /// zero and within the credit
         /// </summary>
         public Result RefundOverpayments(ref IRefundTransaction refund, ILicenseContact payee, IFeeTransaction transaction, ISupervisorApproval approval)
         {
-            if (transaction.Amount <= 0m || transaction.Amount > Application.TotalOverpayments)
+            Result amountCheck = OverpaymentAmountCheck(transaction);
+            if (amountCheck.HasFailed)
             {
-                return new Result(this, 2291013, ResultSeverity.Error, "The amount is not above zero or is more than the overpayment credit.");
+                return amountCheck;
             }
             if (payee.LoadByKey().IsNoDataFound)
             {
